@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Threading;
 using System.Data;
+using System.Collections.ObjectModel;
 using CalnoNia;
 
 // Usage:

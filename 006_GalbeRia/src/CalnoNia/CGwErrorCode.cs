@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using System.Data.SqlClient;
 using System.Net.Sockets;
-using GalbeRia.Batching;
 using GalbeRia.Utilities;
 
 using Trace = System.Diagnostics.Trace;

@@ -1,11 +1,6 @@
 using System;
 using RENRILIO.Data.Sql;
 using SimphonyUtilities.Settings;
-using GalbeRia.Cryptography;
-using GalbeRia.EGateway.DataObject;
-using GalbeRia.PosAPI.DataObject;
-using GalbeRia.EGateway.MigrationControl;
-using GalbeRia.EGateway.MigrationControl.Export;
 
 namespace CalnoNia
 {

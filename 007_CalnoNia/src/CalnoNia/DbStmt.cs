@@ -3,7 +3,6 @@ using System.Data;
 using System.Collections.Generic;
 using RENRILIO.Data.Sql;
 using SimphonyUtilities.Settings;
-using GalbeRia.CompMgr;
 
 namespace CalnoNia
 {
@@ -28,11 +27,11 @@ namespace CalnoNia
         {
             IDbDataParameter param = cmd.CreateParameter();
 
-            if (mDbType == DatabaseSourceType.MSSQL)
+            if (mDbType == DatabaseSourceType.SqlServer)
             {
                 param.ParameterName = "@" + sColumn;
             }
-            else if (mDbType == DatabaseSourceType.ORACLE)
+            else if (mDbType == DatabaseSourceType.Oracle)
             {
                 param.ParameterName = ":" + sColumn;
 
@@ -70,7 +69,7 @@ namespace CalnoNia
 
         public void Set(IDbCommand cmd, string sColumn, object obj)
         {
-            if (mDbType == DatabaseSourceType.MSSQL)
+            if (mDbType == DatabaseSourceType.SqlServer)
             {
                 string sLookup = "@" + sColumn;
                 // The indexer lookup requires Add to have been called first for this column on
@@ -86,7 +85,7 @@ namespace CalnoNia
                     param.Value = obj;
                 }
             }
-            else if (mDbType == DatabaseSourceType.ORACLE)
+            else if (mDbType == DatabaseSourceType.Oracle)
             {
                 string sLookup = ":" + sColumn;
                 IDbDataParameter param = (IDbDataParameter)cmd.Parameters[sLookup];
@@ -372,11 +371,11 @@ namespace CalnoNia
         {
             IDbDataParameter param = cmd.CreateParameter();
 
-            if (mDbType == DatabaseSourceType.MSSQL)
+            if (mDbType == DatabaseSourceType.SqlServer)
             {
                 param.ParameterName = "@" + sColumn;
             }
-            else if (mDbType == DatabaseSourceType.ORACLE)
+            else if (mDbType == DatabaseSourceType.Oracle)
             {
                 param.ParameterName = ":" + sColumn;
 
@@ -411,7 +410,7 @@ namespace CalnoNia
 
         public void Set(IDbCommand cmd, string sColumn, object obj)
         {
-            if (mDbType == DatabaseSourceType.MSSQL)
+            if (mDbType == DatabaseSourceType.SqlServer)
             {
                 // The cmd argument is not used. The value goes to the parameter that Add cached
                 // for this column.
@@ -426,7 +425,7 @@ namespace CalnoNia
                     param.Value = obj;
                 }
             }
-            else if (mDbType == DatabaseSourceType.ORACLE)
+            else if (mDbType == DatabaseSourceType.Oracle)
             {
                 IDbDataParameter param = (IDbDataParameter)mParams[sColumn];
 

@@ -83,7 +83,7 @@ namespace CalnoNia
             using (DatabaseConnection dbConn = new DatabaseConnection(mDbSettingsTransaction))
             {
                 string selectSql;
-                if (dbConn.DataBaseSource == DatabaseSourceType.SQLServer)
+                if (dbConn.DataBaseSource == DatabaseSourceType.SqlServer)
                 {
                     selectSql = "SELECT TOP 1 SecureDetailID, SecureData FROM SECURE_DETAIL (nolock) ORDER BY SecureDetailID";
                 }
@@ -180,7 +180,7 @@ namespace CalnoNia
                 string selectSql;
                 foreach (long id in oldSecureDetailList.Keys)
                 {
-                    if (dbConn.DataBaseSource == DatabaseSourceType.SQLServer)
+                    if (dbConn.DataBaseSource == DatabaseSourceType.SqlServer)
                     {
                         selectSql = $"SELECT SecureData FROM SECURE_DETAIL (nolock) WHERE SecureDetailID = {id} ORDER BY SecureDetailID";
                     }
@@ -297,7 +297,7 @@ namespace CalnoNia
                                 // a key that fails to decrypt can be skipped only if no secure data uses it
                                 if (!IsKeyInUse(curId, dbConnTrans))
                                 {
-                                    LogUtils.Log(EGateway.ELogLevel.LOG_WARN, $"Failed to decrypt encryption key with id =  {curId}, will skip this key as it is not being used.");
+                                    LogUtils.Log(EGateway.ELogLevel.LOG_ALWAYS_WARN, $"Failed to decrypt encryption key with id =  {curId}, will skip this key as it is not being used.");
                                     continue;
                                 }
                                 else
@@ -566,7 +566,7 @@ namespace CalnoNia
 
                         sqlInsert.Add("RotationStatus", (int)keyRotationStatus);
                         mStatusId = (int)sqlInsert.Run();
-                        if ((dbTransConn.DataBaseSource == DatabaseSourceType.SQLServer) && (dbTransConn.DbSettings.mProviderType != DatabaseSettings.DatabaseProviderType.ODBC))
+                        if ((dbTransConn.DataBaseSource == DatabaseSourceType.SqlServer) && (dbTransConn.DbSettings.mProviderType != DatabaseSettings.DatabaseProviderType.ODBC))
                         {
                             mStatusId = (int)GetLastIdentity(dbTransConn, trans, "KEY_ROTATION_STATUS");
                         }

@@ -16,7 +16,7 @@ namespace CalnoNia
         {
             if (mLogger != null)
             {
-                mLogger.LogToZone(EGateway.ELogLevel.LOG_INFO, mZone, msg);
+                mLogger.LogToZone(EGateway.ELogLevel.LOG_ALWAYS_INFO, mZone, msg);
             }
         }
 
@@ -32,7 +32,7 @@ namespace CalnoNia
         {
             if (mLogger != null)
             {
-                mLogger.LogToZone(EGateway.ELogLevel.LOG_INFO, mZone, msg, arg0);
+                mLogger.LogToZone(EGateway.ELogLevel.LOG_ALWAYS_INFO, mZone, msg, arg0);
             }
         }
 
@@ -40,7 +40,7 @@ namespace CalnoNia
         {
             if (mLogger != null)
             {
-                mLogger.LogToZone(EGateway.ELogLevel.LOG_INFO, mZone, msg, arg0, arg1);
+                mLogger.LogToZone(EGateway.ELogLevel.LOG_ALWAYS_INFO, mZone, msg, arg0, arg1);
             }
         }
 
@@ -48,7 +48,7 @@ namespace CalnoNia
         {
             if (mLogger != null)
             {
-                mLogger.LogToZone(EGateway.ELogLevel.LOG_INFO, mZone, msg, arg0, arg1, arg2);
+                mLogger.LogToZone(EGateway.ELogLevel.LOG_ALWAYS_INFO, mZone, msg, arg0, arg1, arg2);
             }
         }
 
@@ -56,7 +56,7 @@ namespace CalnoNia
         {
             if (mLogger != null)
             {
-                mLogger.LogToZone(EGateway.ELogLevel.LOG_INFO, mZone, msg, arg0, arg1, arg2, arg3);
+                mLogger.LogToZone(EGateway.ELogLevel.LOG_ALWAYS_INFO, mZone, msg, arg0, arg1, arg2, arg3);
             }
         }
 
@@ -66,7 +66,7 @@ namespace CalnoNia
         /// </summary>
         static public bool IsLogging()
         {
-            if (mLogger == null || mLogger.GetVerbosity(mZone) < EGateway.ELogLevel.LOG_INFO)
+            if (mLogger == null || mLogger.GetVerbosity(mZone) < EGateway.ELogLevel.LOG_ALWAYS_INFO)
             {
                 return false;
             }
@@ -74,14 +74,14 @@ namespace CalnoNia
         }
 
         /// <summary>
-        /// Logs at LOG_FORCE so the zone's verbosity does not filter it, but it is still dropped
+        /// Logs at LOG_ALWAYS_ERROR, the lowest level, so the zone's verbosity does not filter it, but it is still dropped
         /// while mLogger is null.
         /// </summary>
         static public void LogAlways(String msg)
         {
             if (mLogger != null)
             {
-                mLogger.LogToZone(EGateway.ELogLevel.LOG_FORCE, mZone, msg);
+                mLogger.LogToZone(EGateway.ELogLevel.LOG_ALWAYS_ERROR, mZone, msg);
             }
         }
 
@@ -89,7 +89,7 @@ namespace CalnoNia
         {
             if (mLogger != null)
             {
-                mLogger.LogToZone(EGateway.ELogLevel.LOG_FORCE, mZone, msg, arg0);
+                mLogger.LogToZone(EGateway.ELogLevel.LOG_ALWAYS_ERROR, mZone, msg, arg0);
             }
         }
     }

@@ -7,7 +7,6 @@ using System.Threading;
 
 using RENRILIO.Data.Sql;
 using SimphonyUtilities.Settings;
-using GalbeRia.Cryptography;
 using GalbeRia.EGateway;
 
 
@@ -145,13 +144,13 @@ namespace CalnoNia
 			{
 				throw new Exception("Key Rotation: Rotate Undo log failed (reason: Unable to drop undo log " + oldUndoTSName + ")");
 			}
-			LogUtils.Log(ELogLevel.DEBUG, string.Format("alter tablespace {0} offline",  oldUndoTSName));
+			LogUtils.Log(ELogLevel.LOG_ALWAYS_DEBUG, string.Format("alter tablespace {0} offline",  oldUndoTSName));
 			dbConnSystem.ExecuteSql(string.Format("alter tablespace {0} offline", oldUndoTSName));
 			
-			LogUtils.Log(ELogLevel.DEBUG, string.Format("drop tablespace {0}", oldUndoTSName));
+			LogUtils.Log(ELogLevel.LOG_ALWAYS_DEBUG, string.Format("drop tablespace {0}", oldUndoTSName));
 			dbConnSystem.ExecuteSql(string.Format("drop tablespace {0}", oldUndoTSName));
 			
-			LogUtils.Log(ELogLevel.DEBUG, "Preparing restart db");
+			LogUtils.Log(ELogLevel.LOG_ALWAYS_DEBUG, "Preparing restart db");
 			
 			try
 			{
@@ -176,9 +175,9 @@ namespace CalnoNia
 						dataParam.Value = commandText;
 						sysCommand.Parameters.Add(dataParam);
 
-						LogUtils.Log(ELogLevel.DEBUG, string.Format("Executing Query: {0} p_command: {1}", sysCommand.CommandText, loggingCmdText));
+						LogUtils.Log(ELogLevel.LOG_ALWAYS_DEBUG, string.Format("Executing Query: {0} p_command: {1}", sysCommand.CommandText, loggingCmdText));
 						sysCommand.ExecuteNonQuery();
-						LogUtils.Log(ELogLevel.DEBUG, "Query Complete");
+						LogUtils.Log(ELogLevel.LOG_ALWAYS_DEBUG, "Query Complete");
 						sysCommand.Parameters.Clear();
 					}
 				}

@@ -25,8 +25,8 @@ namespace KeyManager
         /// </summary>
         public KeyManager() 
         {
-            this.mDbSettingsKey = KeyManagerDatabaseUtils.GetDbSettings(DatabaseSettings.DatabaseAlias.KEY);
-            this.mDbSettingsTransaction = KeyManagerDatabaseUtils.GetDbSettings(DatabaseSettings.DatabaseAlias.MCRDTLDB);
+            this.mDbSettingsKey = KeyManagerDatabaseUtils.GetDbSettings(DatabaseSettings.DatabaseAlias.Cache);
+            this.mDbSettingsTransaction = KeyManagerDatabaseUtils.GetDbSettings(DatabaseSettings.DatabaseAlias.TotalsPosting);
         }
         /// <summary>
         /// Verify if it's ok to proceed with creation and extraction of Encryption Key DB. 
@@ -410,7 +410,7 @@ namespace KeyManager
             // The buffer's capacity, 1024, is passed by ref together with the buffer.
             uint curPassphraseLen = (uint)curPassphrase.Length;
 
-            if (DbUtils.GetEncryptionKeyPassPhrase(curPassphrase, ref curPassphraseLen, true) != ESECRc.ESEC_E_NOERROR)
+            if (DbUtils.GetEncryptionKeyPassPhrase(curPassphrase, ref curPassphraseLen, true) != ESECRc.SEC_SUCCESS)
             {
                 return false;
             }
@@ -421,7 +421,7 @@ namespace KeyManager
 
                 // On SQL Server, TOP 1 with NOLOCK keeps the probe from waiting on row locks.
                 // Every other source uses rownum syntax.
-                if (dbConn.DataBaseSource == DatabaseSourceType.SourceSqlServer)
+                if (dbConn.DataBaseSource == DatabaseSourceType.SqlServer)
                 {
                     sql = "SELECT TOP 1 SecureData FROM SECURE_DETAIL (nolock) ORDER BY SecureDetailID";
                 }
@@ -467,7 +467,7 @@ namespace KeyManager
                     encBytes = null;
                     // The re-encrypted bytes are only checked for null and then dropped, so the
                     // stored row never changes.
-                    encBytes = DbUtils.EncryptDBData(dbConn, decBytes, DbUtils.GetLatestKeyID(dbConn, (int)DatabaseSettings.DatabaseAlias.KEY), (int)DatabaseSettings.DatabaseAlias.KEY);
+                    encBytes = DbUtils.EncryptDBData(dbConn, decBytes, DbUtils.GetLatestKeyID(dbConn, (int)DatabaseSettings.DatabaseAlias.Cache), (int)DatabaseSettings.DatabaseAlias.Cache);
                     if (encBytes == null)
                     {
                         bOk = false;

@@ -69,7 +69,7 @@ namespace KeyManager
             try
             {
                 //To Test EKEY Connection
-                TestConnection(DatabaseSettings.DatabaseAlias.KeyManager);
+                TestConnection(DatabaseSettings.DatabaseAlias.Cache);
 
                 //To Test PPHRASE Connection
                 TestConnection(DatabaseSettings.DatabaseAlias.Cache);
@@ -89,11 +89,11 @@ namespace KeyManager
             }
 
             RENRILIO.Data.Sql.DatabaseConnection dbCon = new RENRILIO.Data.Sql.DatabaseConnection(dbSetting);
-            if (dbSetting.mDatabaseType == DatabaseSourceType.MSSQL)
+            if (dbSetting.mDatabaseType == DatabaseSourceType.SqlServer)
             {
                 return MSSQLKeyDbUtils.IsTableExist(tableName, dbCon);
             }
-            else if (dbSetting.mDatabaseType == DatabaseSourceType.ORACLE)
+            else if (dbSetting.mDatabaseType == DatabaseSourceType.Oracle)
             {
                 return OracleKeyDbUtils.IsTableExist(tableName, dbCon);
             }
@@ -146,13 +146,13 @@ namespace KeyManager
         /// </summary>
         public static void CreateSchema()
         {
-            DatabaseSettings dbSetting = GetDbSettings(DatabaseSettings.DatabaseAlias.KeyManager);
+            DatabaseSettings dbSetting = GetDbSettings(DatabaseSettings.DatabaseAlias.Cache);
 
-            if (dbSetting.mDatabaseType == DatabaseSourceType.MSSQL)
+            if (dbSetting.mDatabaseType == DatabaseSourceType.SqlServer)
             {
                 MSSQLKeyDbUtils.CreateSchemas(dbSetting);
             }
-            else if (dbSetting.mDatabaseType == DatabaseSourceType.ORACLE)
+            else if (dbSetting.mDatabaseType == DatabaseSourceType.Oracle)
             {
                 OracleKeyDbUtils.CreateSchemas(dbSetting);
             }

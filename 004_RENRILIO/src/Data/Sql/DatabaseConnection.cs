@@ -648,8 +648,8 @@ namespace RENRILIO.Data.Sql
             if (dbSettings == null)
                 throw new SqlException(SqlException.ExceptionType.DCE_WRONG_SETTINGS);
 
-            if (dbSettings.mDatabaseType != DatabaseSourceType.dstORACLE
-            && dbSettings.mDatabaseType != DatabaseSourceType.dstWEBDATA)
+            if (dbSettings.mDatabaseType != DatabaseSourceType.Oracle
+            && dbSettings.mDatabaseType != DatabaseSourceType.SqlServer)
                 throw new SqlException(SqlException.ExceptionType.DCE_UNKNOWN_DB_TYPE, dbSettings);
         }
 		#endregion
@@ -869,7 +869,7 @@ namespace RENRILIO.Data.Sql
         {
             string sql;
             string safeTableName = tableName == null ? null : tableName.Replace("'", "''");
-            if (DatabaseSourceType.dstWEBDATA == DbSettings.mDatabaseType)
+            if (DatabaseSourceType.SqlServer == DbSettings.mDatabaseType)
             {
                 sql = String.Format("select c.name col from sys.columns c where c.object_id = object_id('{0}')", safeTableName);
             }

@@ -52,7 +52,7 @@ namespace RENRILIO.Data.Sql
 			}
 
 			// load 'SqlDbHelper.dll'
-			if (dbSettings.mDatabaseType == DatabaseSourceType.Mssql) 
+			if (dbSettings.mDatabaseType == DatabaseSourceType.SqlServer) 
 			{
 				if (mSqlHelper == null) 
 				{

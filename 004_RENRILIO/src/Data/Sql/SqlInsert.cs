@@ -173,7 +173,7 @@ namespace RENRILIO.Data.Sql
 			long id = -1;
 			try
 			{
-				if( m_db.DataBaseSource == DatabaseSourceType.Mssql )
+				if( m_db.DataBaseSource == DatabaseSourceType.SqlServer )
 				{
 					// Build command text
 				

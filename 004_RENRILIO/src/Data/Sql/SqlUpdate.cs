@@ -118,7 +118,7 @@ namespace RENRILIO.Data.Sql
 			m_db.AddCmdParam( m_cmd, "SimSqlUpdKey", nId );
 			m_db.AddCmdParam( m_cmd, "SimSqlUpdLang", Int32.Parse(langId) );
 
-			if( m_db.DataBaseSource == DatabaseSourceType.Mssql )
+			if( m_db.DataBaseSource == DatabaseSourceType.SqlServer )
 			{
 				try 
 				{
@@ -192,7 +192,7 @@ namespace RENRILIO.Data.Sql
 		{
 			m_db.AddCmdParam( m_cmd, "SimSqlUpdKey", nId );
 
-			if( m_db.DataBaseSource == DatabaseSourceType.Mssql )
+			if( m_db.DataBaseSource == DatabaseSourceType.SqlServer )
 			{
 				try 
 				{

@@ -199,7 +199,7 @@ namespace GalbeRia.EGateway
                     (UInt32)ucaToken.Length,     // input buffer len
                     hashedToken,                 // stores output
                     ref dwHashedTokenLen         // in/out param of buffer
-                    ) != SecurityApi.ESECRc.SEC_RC_NO_ERROR)
+                    ) != SecurityApi.ESECRc.SEC_SUCCESS)
                 {
                     // compute of hashed token failed
                     return "";
@@ -216,7 +216,7 @@ namespace GalbeRia.EGateway
                     strUrl,                     // used to determine the connection type
                     encryptedHashedToken,       // stores output
                     ref dwEncryptedHashedTokenLen // in/out param of buffer
-                    ) != SecurityApi.ESECRc.SEC_RC_NO_ERROR)
+                    ) != SecurityApi.ESECRc.SEC_SUCCESS)
                 {
                     // something went wrong with the encryption
                     return "";
@@ -298,7 +298,7 @@ namespace GalbeRia.EGateway
                     (UInt32)btSignature.Length, // size of data to decrypt
                     decryptedSignature,         // stores output
                     ref dwDecryptSignatureLen   // in/out param of buffer
-                    )) != SecurityApi.ESECRc.SEC_RC_NO_ERROR)
+                    )) != SecurityApi.ESECRc.SEC_SUCCESS)
                 {
                     strError = String.Format("VerifySignature() Error - Decrypting Signature, ESECRc = {0}", scRet);
                     return false;
@@ -320,7 +320,7 @@ namespace GalbeRia.EGateway
                     (UInt32)ucaToken.Length,     // input buffer len
                     hashedToken,                 // stores output
                     ref dwHashedTokenLen         // in/out param of buffer
-                    )) != SecurityApi.ESECRc.SEC_RC_NO_ERROR)
+                    )) != SecurityApi.ESECRc.SEC_SUCCESS)
                 {
                     // compute of hashed token failed
                     strError = String.Format("VerifySignature() Error - Hashing Signature, ESECRc = {0}", scRet);
@@ -390,7 +390,7 @@ namespace GalbeRia.EGateway
                             (uint)btEncSessKey.Length,              // size of data to decrypt
                             decryptedSessionKey,                    // stores output
                             ref dwDecryptedSessionKeyLen            // in/out param of buffer
-                            ) == SecurityApi.ESECRc.SEC_RC_NO_ERROR)
+                            ) == SecurityApi.ESECRc.SEC_SUCCESS)
                         {
                             // Copies just the decrypted length, so the cached key has its exact
                             // size rather than 1024 bytes.

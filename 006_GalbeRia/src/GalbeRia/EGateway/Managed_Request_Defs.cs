@@ -1,5 +1,4 @@
 using System;
-using GalbeRia.Management;
 using GalbeRia.Utilities;
 
 

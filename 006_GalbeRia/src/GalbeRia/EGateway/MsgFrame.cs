@@ -89,7 +89,7 @@ namespace GalbeRia.EGateway {
                 // do encryption
                 byte[] btDest= new byte[dwEncrypteeDestLen];
                 SecurityApi.ESECRc i;
-                if ((i=SecurityApi.SecEncryptData(mbtSessionKey, mdwSessionKeySize, 1, msEncrypteeSource.ToArray(), dwEncrypteeSourceLen, btDest, ref dwEncrypteeDestLen)) != SecurityApi.ESECRc.ESECRc_OK) {
+                if ((i=SecurityApi.SecEncryptData(mbtSessionKey, mdwSessionKeySize, 1, msEncrypteeSource.ToArray(), dwEncrypteeSourceLen, btDest, ref dwEncrypteeDestLen)) != SecurityApi.ESECRc.SEC_SUCCESS) {
                     throw new MemoryStreamSerializer.SerializerException(
                         MemoryStreamSerializer.SerializerBaseException.ESerExceptionDataType.EDT_ENCRYPTION,
                         (int)i);
@@ -193,7 +193,7 @@ namespace GalbeRia.EGateway {
                 byte[] btDest = new byte[dwEncrypteeLen];
                 UInt32 dwDecryptedLen = dwEncrypteeLen;
                 SecurityApi.ESECRc i;
-                if ((i=SecurityApi.SecDecryptData(btSessionKey, dwSessionKeySize, 1, btByteArr, (UInt32)iLength, btDest, ref dwDecryptedLen)) != SecurityApi.ESECRc.ESECRc_OK) {
+                if ((i=SecurityApi.SecDecryptData(btSessionKey, dwSessionKeySize, 1, btByteArr, (UInt32)iLength, btDest, ref dwDecryptedLen)) != SecurityApi.ESECRc.SEC_SUCCESS) {
                     throw new MemoryStreamSerializer.DeserializerException(
                         MemoryStreamSerializer.SerializerBaseException.ESerExceptionDataType.EDT_DECRYPTION,
                         (int)i);

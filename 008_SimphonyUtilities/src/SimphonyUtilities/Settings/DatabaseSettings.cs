@@ -47,7 +47,8 @@ namespace SimphonyUtilities.Settings
             None = 0, 
             SqlCE,
             OraMS,
-            SQLite
+            SQLite,
+            ODBC
         }
 
         public const int CONNECTION_TIMEOUT = 30;
@@ -239,7 +240,7 @@ namespace SimphonyUtilities.Settings
             GalbeRia.EGateway.SecurityApi.Init();
             GalbeRia.EGateway.SecurityApi.SecEncryptData(thePassphraseBytes, thePassphraseLength,
                                theCipher, theData, dataLen,
-                               theEncodedOutputBuffer, out theEncodedOutputLen);
+                               theEncodedOutputBuffer, ref theEncodedOutputLen);
             byte[] theEncryptedData = new byte[theEncodedOutputLen];
             for (int i = 0; i < theEncodedOutputLen; ++i)
             {
@@ -272,7 +273,7 @@ namespace SimphonyUtilities.Settings
             GalbeRia.EGateway.SecurityApi.SecDecryptData(thePassphraseBytes, thePassphraseLength,
                                theCipher, theEncodedOutputBuffer,
                                theEncodedOutputLen,
-                               theData, out theDataLen);
+                               theData, ref theDataLen);
             return BytesToString(theData, (int)theDataLen);
         }
         /// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Data;
 using RENRILIO.Data.Sql;
-using RENRILIO.Data.Constants;
+using static RENRILIO.Data.Constants;
 using Simphony.Common.UserAuthentication.Encryption;
 
 
