@@ -2,7 +2,7 @@
 # Builds the solution into bin/, runs the tests under Mono and prints "N passed, N failed".
 cd "$(dirname "$0")"
 dotnet build DbProcs.sln -c Release -nologo -v q || exit 1
-export MONO_IOMAP=all
+source ./env.sh || exit 1
 RUNNER="$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 mono "$RUNNER" bin/Tests.dll -noshadow -parallel none 2>&1 | tee bin/test.log
 rc=${PIPESTATUS[0]}

@@ -1,0 +1,11 @@
+# Builds the native stand-ins into bin/ and sets the environment the program, the example and the
+# tests run in. Sourced by test.sh and the start commands in README.md.
+ROOT="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
+mkdir -p "$ROOT/bin"
+gcc -shared -fPIC -O2 -o "$ROOT/bin/libSiSecurity.so" "$ROOT/stubs/SiSecurity/SiSecurity.c" -lcrypto || return 1
+gcc -shared -fPIC -O2 -o "$ROOT/bin/libkernel32stub.so" "$ROOT/stubs/kernel32/kernel32stub.c" -lpthread || return 1
+export MONO_IOMAP=all
+export SISECURITY_STORE="$ROOT/bin/sisecurity"
+export MONO_REGISTRY_PATH="$ROOT/bin/registry"
+mkdir -p "$SISECURITY_STORE"
+python3 "$ROOT/stubs/registry/make_tz_hive.py" "$MONO_REGISTRY_PATH" || return 1
