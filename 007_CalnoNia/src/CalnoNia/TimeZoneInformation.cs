@@ -294,7 +294,7 @@ namespace CalnoNia
             // daylight time".
             return null; 
          }
-         return new DaylightTime(GetDaylightDateTime(year), GetStandardDateTime(year), TimeSpan.FromMinutes(-DaylightBias));
+         return new DaylightTime(GetDaylightDateTime(year), GetStandardDateTime(year), TimeSpan.FromMinutes(DaylightBias - StandardBias));
       }
 
       /// <summary>

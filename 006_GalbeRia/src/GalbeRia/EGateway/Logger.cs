@@ -108,7 +108,7 @@ namespace GalbeRia.EGateway
 			m_FileRootDir += @"\" + @"EGatewayLog\";
 			foreach (LoggingZone zone in m_LoggingZones)
 			{
-				zone.m_ZoneName.Replace(",", "");
+				zone.m_ZoneName = zone.m_ZoneName.Replace(",", "");
 				// Names are cut to the 12-character zone column. Two names that share their first
 				// 12 characters become one name to FindZone, which returns the first match.
 				if (zone.m_ZoneName.Length > ZoneFieldWidth)

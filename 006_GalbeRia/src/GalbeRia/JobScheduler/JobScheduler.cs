@@ -424,10 +424,10 @@ namespace GalbeRia.JobScheduler
                     // run it
                     if (bNotInsideJob)
                     {
+                        Exception caughtEx = null;
                         if (j.mJob != null)
                         {
                             ++j.mJob.mCurrIterCount;
-                            Exception caughtEx = null;
                             try
                             {
                                 j.mJob.Run();
@@ -449,8 +449,6 @@ namespace GalbeRia.JobScheduler
                                     mEvtJobInOut.Set();
                                 }
                             }
-                            if (caughtEx != null)
-                                throw caughtEx;
                         }
                         if (j.mTimer != null)
                         {
@@ -478,6 +476,10 @@ namespace GalbeRia.JobScheduler
                         }
 
                         j.mbInsideJob = false;
+                        // Rethrown only after the running flag and the count are settled, so a
+                        // recurring job that throws once still runs again.
+                        if (caughtEx != null)
+                            throw caughtEx;
                     }
                 }
             }
