@@ -11,7 +11,7 @@ namespace RENRILIO.Data.Sql
 
 	/// <summary>
 	/// Wraps one IDbConnection and a database-specific helper chosen from the settings. Most
-	/// members run the type check first, and only dstORACLE and dstWEBDATA settings pass it.
+	/// members run the type check first, and only Oracle and SqlServer settings pass it.
 	/// </summary>
 	public class DatabaseConnection : IDisposable
 	{
@@ -640,7 +640,7 @@ namespace RENRILIO.Data.Sql
 		}
 
         /// <summary>
-        /// A null settings object and any type other than dstORACLE or dstWEBDATA are rejected with
+        /// A null settings object and any type other than Oracle or SqlServer are rejected with
         /// distinct SqlException types.
         /// </summary>
         private static void VerifyDatabaseType(DatabaseSettings dbSettings)
@@ -862,7 +862,7 @@ namespace RENRILIO.Data.Sql
         /// <summary>
         /// Single quotes in the table name are doubled so it stays inside the string literal.
         /// Column names are compared upper-cased, so that match ignores case, while the table name
-        /// is matched by the catalog as given. Any type other than dstWEBDATA uses the Oracle
+        /// is matched by the catalog as given. Any type other than SqlServer uses the Oracle
         /// catalog query.
         /// </summary>
         public bool ColumnExistsInTable(string tableName, string columnName)
