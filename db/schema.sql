@@ -29,3 +29,11 @@ CREATE TABLE STRING_TABLE (
     LangID NUMBER(10) NOT NULL,
     StringText VARCHAR2(256)
 );
+
+-- The Oracle catalog view of columns that DatabaseConnection.ColumnExistsInTable reads, with
+-- table names upper-cased as Oracle keeps them.
+CREATE VIEW ALL_TAB_COLS AS
+    SELECT table_schema AS owner, UPPER(table_name) AS table_name, UPPER(column_name) AS column_name,
+           data_type, ordinal_position AS column_id
+    FROM information_schema.columns
+    WHERE table_schema = DATABASE();

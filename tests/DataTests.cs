@@ -21,7 +21,7 @@ namespace Tests
                 db.ExecuteSql("CREATE SEQUENCE IF NOT EXISTS SEQ_DBTEST");
                 db.ExecuteSql("CREATE TABLE IF NOT EXISTS DBTEST (ID NUMBER(19) DEFAULT NEXT VALUE FOR SEQ_DBTEST PRIMARY KEY, "
                     + "Flag NUMBER(1), Small NUMBER(5), Num NUMBER(10), Big NUMBER(19), Amount NUMBER(12,2), Name VARCHAR2(40), "
-                    + "Created DATE, GuidValue RAW(16), Data BLOB, Code CHAR(1))");
+                    + "Created DATE, GuidValue RAW(16), Data BLOB, Code CHAR(1), ObjectNumber NUMBER(10), HierStrucID NUMBER(19))");
             }
         }
     }

@@ -291,49 +291,114 @@ namespace Oracle.DataAccess.Client
     }
 
     /// <summary>
-    /// The MariaDB reader, with numbers read as Oracle gives them: any numeric column converts to
-    /// each numeric type, as an Oracle NUMBER does.
+    /// The result as Oracle's client gives it: fetched ahead, so it stays readable after its
+    /// connection closes and other commands can run on the connection while it is open, and with
+    /// numbers that convert to each numeric type, as an Oracle NUMBER does.
     /// </summary>
     internal sealed class OracleDataReader : DbDataReader
     {
-        private readonly MySqlDataReader mInner;
+        private readonly List<object[]> mRows = new List<object[]>();
+        private readonly string[] mNames;
+        private readonly Type[] mTypes;
+        private readonly string[] mTypeNames;
+        private readonly DataTable mSchema;
+        private readonly int mRecordsAffected;
+        private int mPos = -1;
+        private bool mClosed;
 
-        internal OracleDataReader(MySqlDataReader inner) { mInner = inner; }
+        internal OracleDataReader(MySqlDataReader reader)
+        {
+            using (reader)
+            {
+                mNames = new string[reader.FieldCount];
+                mTypes = new Type[reader.FieldCount];
+                mTypeNames = new string[reader.FieldCount];
+                for (int i = 0; i < reader.FieldCount; i++)
+                {
+                    mNames[i] = reader.GetName(i);
+                    mTypes[i] = reader.GetFieldType(i);
+                    mTypeNames[i] = reader.GetDataTypeName(i);
+                }
+                mSchema = reader.FieldCount > 0 ? reader.GetSchemaTable() : null;
+                while (reader.Read())
+                {
+                    object[] row = new object[reader.FieldCount];
+                    reader.GetValues(row);
+                    mRows.Add(row);
+                }
+                mRecordsAffected = reader.RecordsAffected;
+            }
+        }
 
-        public override decimal GetDecimal(int ordinal) { return Convert.ToDecimal(mInner.GetValue(ordinal)); }
-        public override long GetInt64(int ordinal) { return Convert.ToInt64(mInner.GetValue(ordinal)); }
-        public override int GetInt32(int ordinal) { return Convert.ToInt32(mInner.GetValue(ordinal)); }
-        public override short GetInt16(int ordinal) { return Convert.ToInt16(mInner.GetValue(ordinal)); }
-        public override double GetDouble(int ordinal) { return Convert.ToDouble(mInner.GetValue(ordinal)); }
+        public override object GetValue(int ordinal) { return mRows[mPos][ordinal]; }
+        public override bool IsDBNull(int ordinal) { return GetValue(ordinal) is DBNull; }
+        public override decimal GetDecimal(int ordinal) { return Convert.ToDecimal(GetValue(ordinal)); }
+        public override long GetInt64(int ordinal) { return Convert.ToInt64(GetValue(ordinal)); }
+        public override int GetInt32(int ordinal) { return Convert.ToInt32(GetValue(ordinal)); }
+        public override short GetInt16(int ordinal) { return Convert.ToInt16(GetValue(ordinal)); }
+        public override byte GetByte(int ordinal) { return Convert.ToByte(GetValue(ordinal)); }
+        public override double GetDouble(int ordinal) { return Convert.ToDouble(GetValue(ordinal)); }
+        public override float GetFloat(int ordinal) { return Convert.ToSingle(GetValue(ordinal)); }
+        public override bool GetBoolean(int ordinal) { return Convert.ToBoolean(GetValue(ordinal)); }
+        public override DateTime GetDateTime(int ordinal) { return Convert.ToDateTime(GetValue(ordinal)); }
+        public override string GetString(int ordinal) { return Convert.ToString(GetValue(ordinal)); }
+        public override char GetChar(int ordinal) { return GetString(ordinal)[0]; }
 
-        public override bool GetBoolean(int ordinal) { return mInner.GetBoolean(ordinal); }
-        public override byte GetByte(int ordinal) { return mInner.GetByte(ordinal); }
-        public override long GetBytes(int ordinal, long dataOffset, byte[] buffer, int bufferOffset, int length) { return mInner.GetBytes(ordinal, dataOffset, buffer, bufferOffset, length); }
-        public override char GetChar(int ordinal) { return mInner.GetChar(ordinal); }
-        public override long GetChars(int ordinal, long dataOffset, char[] buffer, int bufferOffset, int length) { return mInner.GetChars(ordinal, dataOffset, buffer, bufferOffset, length); }
-        public override string GetDataTypeName(int ordinal) { return mInner.GetDataTypeName(ordinal); }
-        public override DateTime GetDateTime(int ordinal) { return mInner.GetDateTime(ordinal); }
-        public override Type GetFieldType(int ordinal) { return mInner.GetFieldType(ordinal); }
-        public override float GetFloat(int ordinal) { return mInner.GetFloat(ordinal); }
-        public override Guid GetGuid(int ordinal) { return mInner.GetGuid(ordinal); }
-        public override string GetName(int ordinal) { return mInner.GetName(ordinal); }
-        public override int GetOrdinal(string name) { return mInner.GetOrdinal(name); }
-        public override string GetString(int ordinal) { return mInner.GetString(ordinal); }
-        public override object GetValue(int ordinal) { return mInner.GetValue(ordinal); }
-        public override int GetValues(object[] values) { return mInner.GetValues(values); }
-        public override bool IsDBNull(int ordinal) { return mInner.IsDBNull(ordinal); }
-        public override DataTable GetSchemaTable() { return mInner.GetSchemaTable(); }
-        public override int FieldCount { get { return mInner.FieldCount; } }
-        public override object this[int ordinal] { get { return mInner[ordinal]; } }
-        public override object this[string name] { get { return mInner[name]; } }
-        public override int RecordsAffected { get { return mInner.RecordsAffected; } }
-        public override bool HasRows { get { return mInner.HasRows; } }
-        public override bool IsClosed { get { return mInner.IsClosed; } }
-        public override int Depth { get { return mInner.Depth; } }
-        public override bool NextResult() { return mInner.NextResult(); }
-        public override bool Read() { return mInner.Read(); }
-        public override void Close() { mInner.Close(); }
-        public override IEnumerator GetEnumerator() { return ((IEnumerable)mInner).GetEnumerator(); }
+        public override Guid GetGuid(int ordinal)
+        {
+            object value = GetValue(ordinal);
+            return value is Guid ? (Guid)value : new Guid((byte[])value);
+        }
+
+        public override long GetBytes(int ordinal, long dataOffset, byte[] buffer, int bufferOffset, int length)
+        {
+            byte[] data = (byte[])GetValue(ordinal);
+            if (buffer == null)
+                return data.Length;
+            int count = (int)Math.Max(0, Math.Min(length, data.Length - dataOffset));
+            Array.Copy(data, dataOffset, buffer, bufferOffset, count);
+            return count;
+        }
+
+        public override long GetChars(int ordinal, long dataOffset, char[] buffer, int bufferOffset, int length)
+        {
+            string text = GetString(ordinal);
+            if (buffer == null)
+                return text.Length;
+            int count = (int)Math.Max(0, Math.Min(length, text.Length - dataOffset));
+            text.CopyTo((int)dataOffset, buffer, bufferOffset, count);
+            return count;
+        }
+
+        public override int GetValues(object[] values)
+        {
+            int count = Math.Min(values.Length, mNames.Length);
+            Array.Copy(mRows[mPos], values, count);
+            return count;
+        }
+
+        public override string GetDataTypeName(int ordinal) { return mTypeNames[ordinal]; }
+        public override Type GetFieldType(int ordinal) { return mTypes[ordinal]; }
+        public override string GetName(int ordinal) { return mNames[ordinal]; }
+        public override int GetOrdinal(string name)
+        {
+            int i = Array.FindIndex(mNames, n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase));
+            if (i < 0)
+                throw new IndexOutOfRangeException(name);
+            return i;
+        }
+        public override DataTable GetSchemaTable() { return mSchema; }
+        public override int FieldCount { get { return mNames.Length; } }
+        public override object this[int ordinal] { get { return GetValue(ordinal); } }
+        public override object this[string name] { get { return GetValue(GetOrdinal(name)); } }
+        public override int RecordsAffected { get { return mRecordsAffected; } }
+        public override bool HasRows { get { return mRows.Count > 0; } }
+        public override bool IsClosed { get { return mClosed; } }
+        public override int Depth { get { return 0; } }
+        public override bool NextResult() { return false; }
+        public override bool Read() { return !mClosed && ++mPos < mRows.Count; }
+        public override void Close() { mClosed = true; }
+        public override IEnumerator GetEnumerator() { return new DbEnumerator(this); }
     }
 
     public sealed class OracleDataAdapter : DbDataAdapter

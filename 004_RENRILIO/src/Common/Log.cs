@@ -9,8 +9,15 @@ namespace RENRILIO.Common
 	{
 		public static string LOG_FILE_NAME = @"c:\renrilio.log";
 
+		/// <summary>
+		/// Appends the text as one line, after the time, to LOG_FILE_NAME.
+		/// </summary>
 		public static void Write(string text)
 		{
+			lock (typeof(Log))
+			{
+				System.IO.File.AppendAllText(LOG_FILE_NAME, getLogTime() + text + Environment.NewLine);
+			}
 		}
 		/// <summary>
 		/// Formats the time with invariant culture and ends it with a '|' separator.
