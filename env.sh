@@ -9,3 +9,11 @@ export SISECURITY_STORE="$ROOT/bin/sisecurity"
 export MONO_REGISTRY_PATH="$ROOT/bin/registry"
 mkdir -p "$SISECURITY_STORE"
 python3 "$ROOT/stubs/registry/make_tz_hive.py" "$MONO_REGISTRY_PATH" || return 1
+# Windows Forms needs a display: without one, an Xvfb server on :99 stands in.
+if [ -z "$DISPLAY" ]; then
+    export DISPLAY=:99
+    if ! xdpyinfo -display :99 >/dev/null 2>&1; then
+        Xvfb :99 -screen 0 1280x1024x24 >/dev/null 2>&1 &
+        for i in $(seq 50); do xdpyinfo -display :99 >/dev/null 2>&1 && break; sleep 0.2; done
+    fi
+fi

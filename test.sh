@@ -6,7 +6,7 @@ source ./env.sh || exit 1
 db/up.sh --fresh || exit 1
 cd bin
 RUNNER="$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
-mono "$RUNNER" Tests.dll -noshadow -parallel none 2>&1 | tee test.log
+mono --debug "$RUNNER" Tests.dll -noshadow -parallel none 2>&1 | tee test.log
 rc=${PIPESTATUS[0]}
 python3 - test.log <<'PY'
 import re, sys

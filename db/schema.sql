@@ -37,3 +37,63 @@ CREATE VIEW ALL_TAB_COLS AS
            data_type, ordinal_position AS column_id
     FROM information_schema.columns
     WHERE table_schema = DATABASE();
+
+-- The language of each hierarchy node: LangIndex 1 is its base language.
+CREATE TABLE LANGUAGE_PROPERTY (
+    HierStrucID NUMBER(19) NOT NULL,
+    LangIndex NUMBER(5) NOT NULL,
+    LangID NUMBER(10) NOT NULL
+);
+INSERT INTO LANGUAGE_PROPERTY (HierStrucID, LangIndex, LangID) VALUES (1, 1, 1);
+
+-- Employees, as the DbProcs employee picker lists them.
+CREATE SEQUENCE SEQ_EMPLOYEE;
+CREATE TABLE EMPLOYEE (
+    EmployeeID NUMBER(19) DEFAULT NEXT VALUE FOR SEQ_EMPLOYEE PRIMARY KEY,
+    HierStrucID NUMBER(19) NOT NULL,
+    ObjectNumber NUMBER(10),
+    LastName VARCHAR2(64),
+    FirstName VARCHAR2(64)
+);
+INSERT INTO EMPLOYEE (HierStrucID, ObjectNumber, LastName, FirstName) VALUES (1, 101, 'Manager', 'Anna');
+INSERT INTO EMPLOYEE (HierStrucID, ObjectNumber, LastName, FirstName) VALUES (1, 102, 'Cashier', NULL);
+
+-- Roles, their privileges, where they are visible and which employees hold them.
+CREATE SEQUENCE SEQ_ROLE;
+CREATE TABLE ROLE (
+    RoleID NUMBER(19) DEFAULT NEXT VALUE FOR SEQ_ROLE PRIMARY KEY,
+    HierStrucID NUMBER(19) NOT NULL,
+    ObjectNumber NUMBER(10),
+    NameID NUMBER(19),
+    RoleType NUMBER(5)
+);
+CREATE SEQUENCE SEQ_ROLE_PRIVILEGE;
+CREATE TABLE ROLE_PRIVILEGE (
+    RolePrivilegeID NUMBER(19) DEFAULT NEXT VALUE FOR SEQ_ROLE_PRIVILEGE PRIMARY KEY,
+    RoleID NUMBER(19) NOT NULL,
+    PrivilegeType NUMBER(5),
+    PrivilegeNumber NUMBER(10),
+    PrivilegeAccess NUMBER(5)
+);
+CREATE TABLE ROLE_VISIBILITY (
+    RoleID NUMBER(19) NOT NULL,
+    HierStrucID NUMBER(19) NOT NULL
+);
+CREATE TABLE ROLE_EMPLOYEE (
+    RoleID NUMBER(19) NOT NULL,
+    EmployeeID NUMBER(19) NOT NULL,
+    HierStrucID NUMBER(19) NOT NULL
+);
+
+-- The changes DbProcs makes: application, file number (Constants.DatabaseFiles), operation
+-- (AuditTrailOperation), field, old and new values, hierarchy node and time.
+CREATE TABLE AUDIT_TRAIL (
+    Application VARCHAR2(64),
+    FileNumber NUMBER(10),
+    Operation NUMBER(5),
+    FieldName VARCHAR2(128),
+    OldValue VARCHAR2(256),
+    NewValue VARCHAR2(256),
+    HierStrucID NUMBER(19),
+    AuditTime DATE
+);

@@ -387,6 +387,7 @@ namespace DbProcs
                     // create another empty string number
                     ins = new SqlInsert("STRING_NUMBERS", m_conn, trans);
                     ins.AddZ("HierStrucID", 0);
+                    ins.Run();
                 }
 			}
 			catch (Exception ex)
