@@ -13,7 +13,8 @@ python3 "$ROOT/stubs/registry/make_tz_hive.py" "$MONO_REGISTRY_PATH" || return 1
 if [ -z "$DISPLAY" ]; then
     export DISPLAY=:99
     if ! xdpyinfo -display :99 >/dev/null 2>&1; then
-        Xvfb :99 -screen 0 1280x1024x24 >/dev/null 2>&1 &
+        rm -f /tmp/.X99-lock /tmp/.X11-unix/X99
+        setsid Xvfb :99 -screen 0 1280x1024x24 >/dev/null 2>&1 < /dev/null &
         for i in $(seq 50); do xdpyinfo -display :99 >/dev/null 2>&1 && break; sleep 0.2; done
     fi
 fi

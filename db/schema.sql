@@ -97,3 +97,49 @@ CREATE TABLE AUDIT_TRAIL (
     HierStrucID NUMBER(19),
     AuditTime DATE
 );
+
+-- The Oracle catalog view of the user's tables that the key manager reads.
+CREATE VIEW USER_TABLES AS
+    SELECT UPPER(table_name) AS table_name
+    FROM information_schema.tables
+    WHERE table_schema = DATABASE() AND table_type = 'BASE TABLE';
+
+-- Key rotation: which old key database (SDATA1 or SDATA2) holds the keys, the rotation status
+-- (1 NotRunning, 2 InProgress), and the data encrypted with the keys. EKEY and PPHRASE are
+-- created by KeyManager.CreateSchema.
+CREATE TABLE KEY_DB_INFO (
+    KeyDBInfoID NUMBER(10) PRIMARY KEY,
+    KeyDBIdx NUMBER(10),
+    KeyDBVer NUMBER(10)
+);
+INSERT INTO KEY_DB_INFO (KeyDBInfoID, KeyDBIdx, KeyDBVer) VALUES (1, 1, 1);
+CREATE SEQUENCE SEQ_KEY_ROTATION_STATUS;
+CREATE TABLE KEY_ROTATION_STATUS (
+    KeyRotationStatusID NUMBER(10) DEFAULT NEXT VALUE FOR SEQ_KEY_ROTATION_STATUS PRIMARY KEY,
+    RotationStatus NUMBER(5) NOT NULL
+);
+INSERT INTO KEY_ROTATION_STATUS (RotationStatus) VALUES (1);
+CREATE SEQUENCE SEQ_SECURE_DETAIL;
+CREATE TABLE SECURE_DETAIL (
+    SecureDetailID NUMBER(19) DEFAULT NEXT VALUE FOR SEQ_SECURE_DETAIL PRIMARY KEY,
+    EncryptionKeyID NUMBER(10),
+    SecureData BLOB
+);
+
+-- The old key database's tables (alias SDATA1).
+CREATE TABLE ENCRYPTION_KEY (
+    EncryptionKeyID NUMBER(10) PRIMARY KEY,
+    KeyData BLOB NOT NULL
+);
+CREATE TABLE PASSPHRASE (
+    Data BLOB NOT NULL
+);
+
+-- Values shared by the application servers through the Cache database, stored mangled.
+CREATE TABLE CACHE_DATA (
+    CacheEntryKey VARCHAR2(256) PRIMARY KEY,
+    CacheEntryData BLOB,
+    ReadLockCount NUMBER(10),
+    WriteLockCount NUMBER(10),
+    WriteLockCookie NUMBER(19)
+);

@@ -2,7 +2,8 @@
 // OraDbHelper calls. It hands the work on to MariaDB, run in its Oracle mode, through MySqlConnector:
 // host, port, service name (the database), user and password are read out of the Oracle connection
 // string, :name parameter markers become @name, and "DELETE <table> WHERE" becomes
-// "DELETE FROM <table> WHERE", the one statement form MariaDB lacks. Nothing else of the SQL is changed.
+// "DELETE FROM <table> WHERE", the one statement form MariaDB lacks; the key tables' Oracle DDL is
+// adapted as Ddl below lists. Nothing else of the SQL is changed.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -241,6 +242,19 @@ namespace Oracle.DataAccess.Client
         protected override DbParameter CreateDbParameter() { return new OracleParameter(); }
 
         /// <summary>
+        /// Oracle DDL forms MariaDB lacks, with what it takes in their place: the NOORDER sequence
+        /// option, the LONG RAW type, the REFERENCING clause of a trigger, and a trigger's
+        /// SELECT seq.NEXTVAL INTO :NEW.col FROM DUAL.
+        /// </summary>
+        private static readonly string[][] Ddl =
+        {
+            new[] { @"\s+NOORDER\b", "" },
+            new[] { @"\bLONG\s+RAW\b", "BLOB" },
+            new[] { @"\s+REFERENCING\s+OLD\s+AS\s+OLD\s+NEW\s+AS\s+NEW\b", "" },
+            new[] { @"SELECT\s+(\w+)\.NEXTVAL\s+INTO\s+:NEW\.(\w+)\s+FROM\s+DUAL\s*;", ":NEW.$2 := $1.NEXTVAL;" },
+        };
+
+        /// <summary>
         /// The statement as MariaDB takes it: :name markers outside quoted text become @name, and
         /// DELETE without FROM gets it.
         /// </summary>
@@ -250,9 +264,14 @@ namespace Oracle.DataAccess.Client
             string[] parts = Regex.Split(sql, @"('(?:[^']|'')*'|""[^""]*"")");
             foreach (string part in parts)
             {
-                sb.Append(part.StartsWith("'") || part.StartsWith("\"") ? part : Regex.Replace(part, @"(?<![:\w]):(\w+)", "@$1"));
+                sb.Append(part.StartsWith("'") || part.StartsWith("\"") ? part : Regex.Replace(part, @"(?<![:\w]):(\w+)(?![.\w])", "@$1"));
             }
-            return Regex.Replace(sb.ToString(), @"^(\s*DELETE\s+)(?!FROM\b)(?=[\w.]+\s+WHERE\b)", "$1FROM ", RegexOptions.IgnoreCase);
+            string text = Regex.Replace(sb.ToString(), @"^(\s*DELETE\s+)(?!FROM\b)(?=[\w.]+\s+WHERE\b)", "$1FROM ", RegexOptions.IgnoreCase);
+            foreach (string[] ddl in Ddl)
+            {
+                text = Regex.Replace(text, ddl[0], ddl[1], RegexOptions.IgnoreCase);
+            }
+            return text;
         }
 
         private MySqlCommand Build(int row = -1)

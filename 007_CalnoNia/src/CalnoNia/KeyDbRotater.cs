@@ -116,7 +116,7 @@ namespace CalnoNia
                         byte[] secureDataDecr = DbUtils.DecryptDBData(dbConn, secureData);
                         if (secureDataDecr != null)
                         {
-                            htFirstLast.Add(DbUtils.GetInt64(reader, 0), secureDataDecr);
+                            htFirstLast[DbUtils.GetInt64(reader, 0)] = secureDataDecr;
                         }
                     }
                 }
@@ -146,13 +146,16 @@ namespace CalnoNia
                     {
                         bTestOk = false;
                     }
-                    bTestOk = CompareBinaryData(btDecrData, btDecrDataOld);
+                    else
+                    {
+                        bTestOk = CompareBinaryData(btDecrData, btDecrDataOld);
 
                     btEncrData = null;
                     btEncrData = DbUtils.EncryptDBData(dbConn, btDecrData, DbUtils.GetLatestKeyID(dbConn, 11), 11);
                     if (btEncrData == null)
                     {
                         bTestOk = false;
+                    }
                     }
                 }
             }

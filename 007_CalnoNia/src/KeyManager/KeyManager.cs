@@ -4,7 +4,7 @@ using System.Data;
 using CalnoNia;
 using RENRILIO.Data;
 using RENRILIO.Data.Sql;
-using GalbeRia.EGateway.SecurityApi;
+using static GalbeRia.EGateway.SecurityApi;
 using SimphonyUtilities.Settings;
 
 namespace KeyManager
@@ -84,10 +84,10 @@ namespace KeyManager
                 status = "Tables EKEY and PPHRASE already exist in MCRSCACHE.";
                 return;
             }
-            else if (ekdbExist == false || pphraseExist == false)
+            else if (ekdbExist == false && pphraseExist == false)
             {
-                // Reached whenever at least one of the two tables is missing, so a lone EKEY or
-                // PPHRASE also goes through schema creation.
+                // Reached only when both tables are missing; a lone EKEY or PPHRASE is the
+                // inconsistent state below.
                 KeyManagerDatabaseUtils.CreateSchema();
                 status = "Successfully created tables EKEY and PPHRASE in MCRSCACHE.";
                 return;

@@ -114,6 +114,16 @@ namespace GalbeRia.EGateway
             return Result(rc, written, ref dwPlainDataLen);
         }
 
+        /// <summary>
+        /// The encryption key passphrase the library keeps.
+        /// </summary>
+        public static ESECRc SecGetEncryptionKeyPassPhrase(byte[] btKey, ref UInt32 dwKeyLen)
+        {
+            UInt32 written;
+            int rc = SecurityApi32.SecGetEncryptionKeyPassPhrase(Session, btKey, out written);
+            return Result(rc, written, ref dwKeyLen);
+        }
+
         public static ESECRc SecGenerateEncryptionKey(byte[] btKey, ref UInt32 dwKeyLen, ref UInt32 dwKeyType)
         {
             UInt32 written;
