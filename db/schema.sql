@@ -143,3 +143,56 @@ CREATE TABLE CACHE_DATA (
     WriteLockCount NUMBER(10),
     WriteLockCookie NUMBER(19)
 );
+
+-- Performance library: applications and servers, their collection settings (frequencies in
+-- seconds, 0 is off), counter types, and the collected counters and SQL statistics.
+CREATE SEQUENCE SEQ_PERF_APPLICATIONS;
+CREATE TABLE PERF_APPLICATIONS (
+    ID NUMBER(10) DEFAULT NEXT VALUE FOR SEQ_PERF_APPLICATIONS PRIMARY KEY,
+    AppCode VARCHAR2(64) NOT NULL,
+    AppDesc VARCHAR2(256)
+);
+CREATE SEQUENCE SEQ_PERF_SERVERS;
+CREATE TABLE PERF_SERVERS (
+    ID NUMBER(10) DEFAULT NEXT VALUE FOR SEQ_PERF_SERVERS PRIMARY KEY,
+    ServerName VARCHAR2(128) NOT NULL
+);
+CREATE TABLE PERF_SRV_APP_CFG (
+    ServerID NUMBER(10) NOT NULL,
+    AppID NUMBER(10) NOT NULL,
+    CollectSqlFrq NUMBER(10) DEFAULT 0,
+    CollectPerfCntFrq NUMBER(10) DEFAULT 0,
+    EnableSaveSql NUMBER(1) DEFAULT 0,
+    EnablePrintSql NUMBER(1) DEFAULT 0,
+    EnableSavePerfCnt NUMBER(1) DEFAULT 0,
+    EnablePrintPerfCnt NUMBER(1) DEFAULT 0,
+    FilterSqlDuration NUMBER(10) DEFAULT 0,
+    FilterSqlCount NUMBER(10) DEFAULT 0
+);
+CREATE SEQUENCE SEQ_PERF_COUNTER_TYPES;
+CREATE TABLE PERF_COUNTER_TYPES (
+    ID NUMBER(10) DEFAULT NEXT VALUE FOR SEQ_PERF_COUNTER_TYPES PRIMARY KEY,
+    AppID NUMBER(10) NOT NULL,
+    CntType NUMBER(5),
+    CntCode VARCHAR2(10) NOT NULL,
+    CntDesc VARCHAR2(128),
+    Subsystem VARCHAR2(64),
+    CntEnabled NUMBER(1) DEFAULT 0
+);
+CREATE TABLE PERF_COUNTER_LOG (
+    CounterID NUMBER(10) NOT NULL,
+    CntValue NUMBER(19),
+    CntInterval NUMBER(10),
+    CntBase NUMBER(19),
+    ServerID NUMBER(10),
+    CollectStartTime DATE
+);
+CREATE TABLE PERF_SQL_LOG (
+    ServerID NUMBER(10),
+    AppID NUMBER(10),
+    CollectStartTime DATE,
+    LongOrExpensive NUMBER(1),
+    SqlCount NUMBER(10),
+    SqlDuration NUMBER(19),
+    SqlText VARCHAR2(500)
+);
