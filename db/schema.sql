@@ -196,3 +196,60 @@ CREATE TABLE PERF_SQL_LOG (
     SqlDuration NUMBER(19),
     SqlText VARCHAR2(500)
 );
+
+-- Properties and their time zone (a Windows time-zone index), and each hierarchy node's property:
+-- PropertyID is set on a property's own node, PropHierStrucID on the node and its children.
+CREATE TABLE PROPERTY (
+    PropertyID NUMBER(19) PRIMARY KEY,
+    HierStrucID NUMBER(19) NOT NULL,
+    TZIndex NUMBER(10)
+);
+CREATE VIEW V_HIERARCHY AS
+    SELECT hs.HierStrucID, hs.ParentHierStrucID, hs.HierID, p.PropertyID,
+           COALESCE(p.HierStrucID, pp.HierStrucID) AS PropHierStrucID
+    FROM HIERARCHY_STRUCTURE hs
+    LEFT JOIN PROPERTY p ON p.HierStrucID = hs.HierStrucID
+    LEFT JOIN PROPERTY pp ON pp.HierStrucID = hs.ParentHierStrucID;
+CREATE TABLE NETVUPOINT_CONFIG (
+    OrganizationID NUMBER(19) NOT NULL,
+    LocationID NUMBER(19) NOT NULL,
+    HierStrucID NUMBER(19) NOT NULL
+);
+
+-- Business days: per node, the start of the day (EntryValue, minutes past midnight) for a
+-- weekday (EntryType, 1 Monday to 7 Sunday) in the period ending at EndDate.
+CREATE TABLE FINANCIAL_CALENDAR_HIST (
+    HierStrucID NUMBER(19) NOT NULL,
+    EndDate DATE NOT NULL,
+    EntryType NUMBER(5) NOT NULL,
+    EntryValue NUMBER(10) NOT NULL
+);
+
+-- Workstations, KDS controllers, their playback configuration and state.
+CREATE TABLE WORKSTATION (
+    WorkstationID NUMBER(10) PRIMARY KEY,
+    HierStrucID NUMBER(19) NOT NULL
+);
+CREATE TABLE KDS_CONTROLLER (
+    ServiceID NUMBER(10),
+    HierStrucID NUMBER(19) NOT NULL
+);
+CREATE TABLE PLAYBACK_CONFIG (
+    HierStrucID NUMBER(19) PRIMARY KEY,
+    MaxWsPlaybackCount NUMBER(10),
+    ForceOffline NUMBER(1) DEFAULT 0,
+    PreventOfflineReplay NUMBER(1) DEFAULT 0,
+    ScheduledStartTime DATE
+);
+CREATE TABLE PLAYBACK_WS (
+    WorkstationID NUMBER(10) NOT NULL,
+    LastPlaybackTime DATE
+);
+CREATE TABLE WORKSTATION_STATE (
+    WorkstationID NUMBER(10) PRIMARY KEY,
+    LastContactTime DATE,
+    Version VARCHAR2(64),
+    OtherState VARCHAR2(256),
+    MessageQueueCount NUMBER(10),
+    PlaybackRejectedTime DATE
+);

@@ -154,7 +154,7 @@ namespace CalnoNia
         private int FindMinutes(DatabaseConnection conn, long hierStrucId, long propHierStrucId, DateTime dtSearch)
         {
             // Returns the start offset in minutes for the business date dtSearch. Among cached
-            // rows for its weekday whose EndDate is at least five days later, the earliest EndDate
+            // rows for its weekday whose EndDate is on or after it, the earliest EndDate
             // wins. With no match the result is 0, which is midnight.
             int tzIndex;
 
@@ -200,9 +200,9 @@ namespace CalnoNia
             {
                 if (fcEntry.DOW == tempDOW)
                 {
-                    // For example, an EndDate of the 20th qualifies for a search date of the 15th
-                    // or earlier, but not the 16th.
-                    if (dtSearch.Date <= fcEntry.EndDate.Date.AddDays(-5))
+                    // For example, an EndDate of the 20th qualifies for a search date of the 20th
+                    // or earlier, but not the 21st.
+                    if (dtSearch.Date <= fcEntry.EndDate.Date)
                     {
                         cache.Add(fcEntry);
                     }

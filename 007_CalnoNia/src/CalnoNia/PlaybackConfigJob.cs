@@ -236,6 +236,8 @@ namespace CalnoNia
                 JobProcessor.CancelJob(mJobItem);
                 // Clearing the item makes a second Stop call a no-op.
                 mJobItem = null;
+                // Balances the Start in the constructor, so the dispatcher thread can end.
+                JobProcessor.Stop();
             }
         }
 
