@@ -344,7 +344,7 @@ namespace CalnoNia
             // ignore the returned byte count (since the output still may have more
             // than maxLen characters, depending upon whether the input is Unicode
             // or not).
-            int charCount = decoder.GetChars(bytes, 0, bytes.Length, chars, 0);
+            int charCount = decoder.GetChars(bytes, 0, Math.Min(bytes.Length, maxLen), chars, 0);
             string result = new string(chars);
             if (charCount > maxLen)
             {
@@ -849,7 +849,9 @@ namespace CalnoNia
         }
 
         /// <summary>
-        /// Returns a zeroed byte array of bytesCount size.
+        /// Converts a hexadecimal string, two digits per byte as BytesToHex writes it, into a byte
+        /// array of bytesCount size. Bytes the string does not reach stay zero, and digits past
+        /// bytesCount are ignored.
         /// </summary>
         /// <param name="str">hexadecimal string</param>
         /// <param name="bytesCount">size of the returned array</param>
@@ -858,6 +860,10 @@ namespace CalnoNia
         {
             byte[] bytes = new byte[bytesCount];
 
+            for (int i = 0; str != null && i < bytesCount && i * 2 + 1 < str.Length; i++)
+            {
+                bytes[i] = Convert.ToByte(str.Substring(i * 2, 2), 16);
+            }
             return bytes;
         }
 

@@ -390,8 +390,11 @@ namespace GalbeRia.EGateway
         //////////////////////////////////////////////////////////////
         public void ClearData()
         {
-            // clear the data
-            mRows.Clear();
+            // clear the data of each graph, keeping the graphs themselves
+            foreach (ArrayList row in mRows)
+            {
+                row.Clear();
+            }
 
             // reset the current row value
             mCurrentRow = 0;
@@ -659,6 +662,53 @@ namespace GalbeRia.EGateway
             return new SummaryData((values != null)? values.Length : 0, 
                                     MathUtils.Min(values), MathUtils.Max(values),
                                     MathUtils.Average(values), MathUtils.StDev(values));	
+        }
+
+        //////////////////////////////////////////////////////////////
+        /// <summary>
+        /// The text SaveData writes: each graph's name and values on one line, then, when
+        /// included, each graph's summary (count, min, max, average, standard deviation) and
+        /// histogram. Values are separated by the row delimiter and lines end with the column
+        /// delimiter.
+        /// </summary>
+        //////////////////////////////////////////////////////////////
+        public override string ToString()
+        {
+            System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            for (int i = 0; i < mRows.Count; i++)
+            {
+                sb.Append(GetName(i));
+                foreach (decimal value in GetData(i))
+                {
+                    sb.Append(mRowDelimiter).Append(value);
+                }
+                sb.Append(mColDelimiter);
+            }
+
+            if (mIncludeSummary && !IsEmpty())
+            {
+                sb.Append(mColDelimiter).Append("Summary").Append(mRowDelimiter).Append("Count").Append(mRowDelimiter).Append("Min")
+                  .Append(mRowDelimiter).Append("Max").Append(mRowDelimiter).Append("Average").Append(mRowDelimiter).Append("StDev").Append(mColDelimiter);
+                SummaryData[] summaries = ComputeSummary();
+                for (int i = 0; i < summaries.Length; i++)
+                {
+                    sb.Append(GetName(i)).Append(mRowDelimiter).Append(summaries[i].count).Append(mRowDelimiter).Append(summaries[i].min)
+                      .Append(mRowDelimiter).Append(summaries[i].max).Append(mRowDelimiter).Append(summaries[i].avg)
+                      .Append(mRowDelimiter).Append(summaries[i].stdev).Append(mColDelimiter);
+                }
+            }
+
+            if (mIncludeHistogram && !IsEmpty())
+            {
+                CreateBuckets();
+                CreateHistograms();
+                for (int i = 0; i < mHistograms.Length; i++)
+                {
+                    sb.Append(mColDelimiter).Append("Histogram").Append(mRowDelimiter).Append(GetName(i)).Append(mColDelimiter);
+                    sb.Append(mHistograms[i].ToString());
+                }
+            }
+            return sb.ToString();
         }
     }
 

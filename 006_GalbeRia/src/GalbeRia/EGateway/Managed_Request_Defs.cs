@@ -168,16 +168,16 @@ namespace GalbeRia.EGateway
 		}
 			
 		/// <summary>
-		/// A GUID-addressed endpoint never passes this check. A valid result does not move
+		/// A GUID-addressed endpoint passes with its GUID in place of the subsystem and
+		/// workstation ids. A valid result does not move
 		/// mClientState out of MRC_INVALID if it was set earlier.
 		/// </summary>
 		public bool IsValid()
 		{
 			//verify the values and if not valid reset current request and return false
 			//if everything is valid return true here
-			if( !mEndPoint.mIsGuidId &&
-                mEndPoint.mSubSystemId != 0 &&
-                mEndPoint.mWorkstationId != 0 &&
+			if( (mEndPoint.mIsGuidId ? mEndPoint.mEndPointGuidId.Length > 0 :
+                 (mEndPoint.mSubSystemId != 0 && mEndPoint.mWorkstationId != 0)) &&
                 mRequestTimeoutSec != 0 )
 				mValid = true;
 			else {
