@@ -253,3 +253,36 @@ CREATE TABLE WORKSTATION_STATE (
     MessageQueueCount NUMBER(10),
     PlaybackRejectedTime DATE
 );
+
+-- Password policy at the enterprise root, each employee's password history (entry 1 is the
+-- current one; SHA-1 entries are 28 bytes, legacy ones 96), and the reporting users.
+CREATE TABLE PASSWORD_PARAMETER (
+    HierStrucID NUMBER(19) NOT NULL,
+    ValidDays NUMBER(5),
+    MinimumLength NUMBER(5),
+    ReuseCount NUMBER(5),
+    ReqLetterAndNum NUMBER(1),
+    MaxFailedLogins NUMBER(10)
+);
+INSERT INTO PASSWORD_PARAMETER (HierStrucID, ValidDays, MinimumLength, ReuseCount, ReqLetterAndNum, MaxFailedLogins) VALUES (1, 90, 8, 3, 1, 5);
+CREATE SEQUENCE SEQ_PASSWORD;
+CREATE TABLE PASSWORD (
+    PasswordID NUMBER(19) DEFAULT NEXT VALUE FOR SEQ_PASSWORD PRIMARY KEY,
+    EmployeeID NUMBER(19) NOT NULL,
+    PasswordIndex NUMBER(5) NOT NULL,
+    Password RAW(96),
+    IsVisible NUMBER(1),
+    IsDeleted NUMBER(1)
+);
+CREATE TABLE CORE_USER (
+    userID NUMBER(10) PRIMARY KEY,
+    organizationID NUMBER(19),
+    logonName VARCHAR2(64),
+    active NUMBER(1),
+    encryptedPassword VARCHAR2(64),
+    encryptedPassword1 VARCHAR2(64),
+    encryptedPassword2 VARCHAR2(64),
+    encryptedPassword3 VARCHAR2(64),
+    encryptedPassword4 VARCHAR2(64),
+    passwordResetCode NUMBER(10)
+);

@@ -60,6 +60,7 @@ namespace Tests
         {
             Thread ui = new Thread(Program.Main);
             ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
             ui.Start();
             WaitFor(() => Program.mainForm != null && Program.mainForm.IsHandleCreated && On(Program.mainForm, () => Program.mainForm.Visible));
             Assert.Equal("DbProcs", On(Program.mainForm, () => Program.mainForm.Text));
@@ -83,6 +84,7 @@ namespace Tests
                         dlg.ShowDialog();
                 });
                 ui.SetApartmentState(ApartmentState.STA);
+                ui.IsBackground = true;
                 ui.Start();
                 WaitFor(() => dlg != null && dlg.IsHandleCreated && On(dlg, () => dlg.Visible));
                 Func<string> written = () => Count(check, "FROM ROLE") + "/" + Count(check, "FROM STRING_NUMBERS") + "/" + Count(check, "FROM AUDIT_TRAIL");

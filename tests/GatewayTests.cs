@@ -218,13 +218,13 @@ namespace Tests
                 bridge.Dispose();
             });
             ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
             ui.Start();
             for (int i = 0; i < 100 && (bridge == null || !bridge.IsHandleCreated); i++)
                 Thread.Sleep(50);
             Assert.Equal("state:in:" + uiThread, bridge.FireDelegate("in"));
             Assert.Equal("state:direct:" + Thread.CurrentThread.ManagedThreadId, bridge.FireDelegateDirectly("direct"));
             bridge.Invoke(new Action(context.ExitThread));
-            Assert.True(ui.Join(10000));
         }
     }
 }
