@@ -267,9 +267,12 @@ namespace Oracle.DataAccess.Client
                 sb.Append(part.StartsWith("'") || part.StartsWith("\"") ? part : Regex.Replace(part, @"(?<![:\w]):(\w+)(?![.\w])", "@$1"));
             }
             string text = Regex.Replace(sb.ToString(), @"^(\s*DELETE\s+)(?!FROM\b)(?=[\w.]+\s+WHERE\b)", "$1FROM ", RegexOptions.IgnoreCase);
-            foreach (string[] ddl in Ddl)
+            if (text.TrimStart().StartsWith("CREATE", StringComparison.OrdinalIgnoreCase))
             {
-                text = Regex.Replace(text, ddl[0], ddl[1], RegexOptions.IgnoreCase);
+                foreach (string[] ddl in Ddl)
+                {
+                    text = Regex.Replace(text, ddl[0], ddl[1], RegexOptions.IgnoreCase);
+                }
             }
             return text;
         }

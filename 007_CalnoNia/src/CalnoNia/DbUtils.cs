@@ -83,8 +83,9 @@ namespace CalnoNia
         /// </summary>
         public static bool GetDateTime(IDataReader reader, int i, out DateTime value)
         {
-            value = reader.IsDBNull(i) ? DateTime.MinValue : Convert.ToDateTime(reader.GetValue(i));
-            return !reader.IsDBNull(i);
+            bool isNull = reader.IsDBNull(i);
+            value = isNull ? DateTime.MinValue : Convert.ToDateTime(reader.GetValue(i));
+            return !isNull;
         }
     
         #region Encryption keys
@@ -101,7 +102,7 @@ namespace CalnoNia
                 return SecurityApi.SecGetEncryptionKeyPassPhrase(buf, ref len);
             }
             byte[] stored = null;
-            using (DatabaseConnection conn = new DatabaseConnection(DatabaseSettings.GetDbSettings(DatabaseSettings.DatabaseAlias.Cache)))
+            using (DatabaseConnection conn = OpenKeyDatabase())
             using (IDbCommand cmd = CreateCommandWithParam(conn, "SELECT Data FROM PPHRASE"))
             using (IDataReader reader = cmd.ExecuteReader())
             {
@@ -122,7 +123,7 @@ namespace CalnoNia
         /// </summary>
         public static int GetLatestKeyID(DatabaseConnection conn, int keyType)
         {
-            using (DatabaseConnection keyConn = new DatabaseConnection(DatabaseSettings.GetDbSettings(DatabaseSettings.DatabaseAlias.Cache)))
+            using (DatabaseConnection keyConn = OpenKeyDatabase())
             using (IDbCommand cmd = CreateCommandWithParam(keyConn, "SELECT MAX(EncryptionKeyID) FROM EKEY"))
             using (IDataReader reader = cmd.ExecuteReader())
             {
@@ -204,6 +205,14 @@ namespace CalnoNia
             }
         }
 
+        /// <summary>
+        /// EKEY and PPHRASE live in the Cache database, whatever connection the caller holds.
+        /// </summary>
+        private static DatabaseConnection OpenKeyDatabase()
+        {
+            return new DatabaseConnection(DatabaseSettings.GetDbSettings(DatabaseSettings.DatabaseAlias.Cache));
+        }
+
         private static byte[] GetKey(long keyId, bool useKeyDb, ref bool keyTableUsed)
         {
             if (keyId == 0)
@@ -218,7 +227,7 @@ namespace CalnoNia
                 return buf;
             }
             byte[] keyData = null;
-            using (DatabaseConnection keyConn = new DatabaseConnection(DatabaseSettings.GetDbSettings(DatabaseSettings.DatabaseAlias.Cache)))
+            using (DatabaseConnection keyConn = OpenKeyDatabase())
             using (IDbCommand cmd = CreateCommandWithParam(keyConn, "SELECT KeyData FROM EKEY WHERE EncryptionKeyID = @EncryptionKeyID"))
             {
                 DbParams param = new DbParams(keyConn.DataBaseSource);

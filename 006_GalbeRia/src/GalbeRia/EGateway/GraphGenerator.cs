@@ -687,14 +687,12 @@ namespace GalbeRia.EGateway
 
             if (mIncludeSummary && !IsEmpty())
             {
-                sb.Append(mColDelimiter).Append("Summary").Append(mRowDelimiter).Append("Count").Append(mRowDelimiter).Append("Min")
-                  .Append(mRowDelimiter).Append("Max").Append(mRowDelimiter).Append("Average").Append(mRowDelimiter).Append("StDev").Append(mColDelimiter);
+                sb.Append(mColDelimiter).Append(string.Join(mRowDelimiter, "Summary", "Count", "Min", "Max", "Average", "StDev")).Append(mColDelimiter);
                 SummaryData[] summaries = ComputeSummary();
                 for (int i = 0; i < summaries.Length; i++)
                 {
-                    sb.Append(GetName(i)).Append(mRowDelimiter).Append(summaries[i].count).Append(mRowDelimiter).Append(summaries[i].min)
-                      .Append(mRowDelimiter).Append(summaries[i].max).Append(mRowDelimiter).Append(summaries[i].avg)
-                      .Append(mRowDelimiter).Append(summaries[i].stdev).Append(mColDelimiter);
+                    SummaryData summary = summaries[i];
+                    sb.Append(string.Join(mRowDelimiter, GetName(i), summary.count, summary.min, summary.max, summary.avg, summary.stdev)).Append(mColDelimiter);
                 }
             }
 
