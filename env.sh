@@ -5,6 +5,10 @@ mkdir -p "$ROOT/bin"
 gcc -shared -fPIC -O2 -o "$ROOT/bin/libSiSecurity.so" "$ROOT/stubs/SiSecurity/SiSecurity.c" -lcrypto || return 1
 gcc -shared -fPIC -O2 -o "$ROOT/bin/libkernel32stub.so" "$ROOT/stubs/kernel32/kernel32stub.c" -lpthread || return 1
 export MONO_IOMAP=all
+# Mono's own configuration plus the map of kernel32.dll to the stand-in; kept out of Core.dll.config,
+# which AppSettings rewrites.
+sed 's|</configuration>|\t<dllmap dll="i:kernel32.dll" target="libkernel32stub.so" os="!windows"/>\n</configuration>|' /etc/mono/config > "$ROOT/bin/mono.config"
+export MONO_CONFIG="$ROOT/bin/mono.config"
 export SISECURITY_STORE="$ROOT/bin/sisecurity"
 export MONO_REGISTRY_PATH="$ROOT/bin/registry"
 mkdir -p "$SISECURITY_STORE"

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Specialized;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -122,6 +123,49 @@ namespace Tests
             Assert.True(WaitEvent.WaitAll(both, 10));
             auto.Dispose();
             manual.Dispose();
+        }
+
+        [Fact]
+        public void AppSettingsValueLeavesTheNextStartItsTickCount()
+        {
+            string file = typeof(AppSettings).Module.FullyQualifiedName + ".config";
+            string before = File.Exists(file) ? File.ReadAllText(file) : null;
+            try
+            {
+                AppSettings.GetInstance().FilePath = file;
+                AppSettings.GetInstance().SetValue("TickTest", 1);
+                Process next = Process.Start(new ProcessStartInfo("csharp", "-r:" + typeof(MTimer).Assembly.Location
+                    + " -e \"print(GalbeRia.Utilities.MTimer.GetTickCount());\"") { UseShellExecute = false, RedirectStandardOutput = true });
+                string output = next.StandardOutput.ReadToEnd();
+                next.WaitForExit();
+                Assert.Equal(0, next.ExitCode);
+                Assert.Matches("^[0-9]+", output);
+            }
+            finally
+            {
+                if (before == null)
+                    File.Delete(file);
+                else
+                    File.WriteAllText(file, before);
+            }
+        }
+
+        [Fact]
+        public void CurrentTimeZoneIsTheZoneTheMachineIsSetTo()
+        {
+            string before = Environment.GetEnvironmentVariable("TZ");
+            try
+            {
+                foreach (Tuple<int, string> zone in new[] { Tuple.Create(35, "America/New_York"), Tuple.Create(235, "Asia/Tokyo") })
+                {
+                    Environment.SetEnvironmentVariable("TZ", zone.Item2);
+                    Assert.Equal(zone.Item1, TimeZoneInformation.CurrentTimeZone.Index);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", before);
+            }
         }
 
         [Theory]

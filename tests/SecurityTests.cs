@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using GalbeRia.EGateway;
+using RENRILIO.Data.Sql;
 using SimphonyUtilities.Settings;
 using Xunit;
 
@@ -23,6 +24,32 @@ namespace Tests
             try
             {
                 Assert.Equal("tiger", DatabaseSettings.GetDbSettings("default").mPassword);
+            }
+            finally
+            {
+                DatabaseSettings.ResetSettingsFile(before, false);
+            }
+        }
+
+        [Fact]
+        public void WrongSettingsPasswordGivesNoPasswordAndARefusedConnection()
+        {
+            string right = DatabaseSettings.EncryptionKey("simphony", "elmetor");
+            string changed = right.Substring(0, 30) + (right[30] == '0' ? '1' : '0') + right.Substring(31);
+            string file = Path.Combine(Path.GetTempPath(), "SecurityTests.Wrong.xml");
+            File.WriteAllText(file, "<dbSettings><db alias=\"other\" dbType=\"oracle\" dataSource=\"127.0.0.1\" catalog=\"MCRSPOS\" uid=\"elmetor\" pwd=\""
+                + DatabaseSettings.EncryptionKey("another", "elmetor") + "\" /><db alias=\"changed\" dbType=\"oracle\" dataSource=\"127.0.0.1\" catalog=\"MCRSPOS\" uid=\"elmetor\" pwd=\"" + changed + "\" /></dbSettings>");
+            string before = DatabaseSettings.DbSettingsFileName;
+            DatabaseSettings.ResetSettingsFile(file, false);
+            try
+            {
+                foreach (string alias in new[] { "other", "changed" })
+                {
+                    DatabaseSettings settings = DatabaseSettings.GetDbSettings(alias);
+                    Assert.Equal("", settings.mPassword);
+                    Exception ex = Assert.ThrowsAny<Exception>(() => new DatabaseConnection(settings).CanConnect(true));
+                    Assert.Contains("Access denied", ex.ToString());
+                }
             }
             finally
             {

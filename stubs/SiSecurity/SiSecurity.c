@@ -7,8 +7,9 @@
  * The keys it keeps for itself are files in the folder that SISECURITY_STORE names:
  *   ws_<scheme>.key  the current workstation key for URLs of that scheme (http, https, ...)
  *   passphrase       the encryption key passphrase
- * Return codes match SecurityApi.ESECRc: 0 success, 1 unknown error, 3 encrypt failed,
- * 4 decrypt failed.
+ * Return codes match SecurityApi.ESECRc: 0 success, 1 unknown error, 2 buffer too small,
+ * 3 encrypt failed, 4 decrypt failed. An output length goes in as the capacity of its buffer,
+ * which is never written past, and comes back as the length written.
  */
 #include <stdint.h>
 #include <stdio.h>
@@ -20,6 +21,7 @@
 
 #define SEC_SUCCESS 0
 #define SEC_UNKNOWN_ERROR 1
+#define SEC_ERROR_BUFFER_TOO_SMALL 2
 #define SEC_ERROR_CRYPT_ENCRYPT 3
 #define SEC_ERROR_CRYPT_DECRYPT 4
 
@@ -57,6 +59,8 @@ static int Encrypt(const unsigned char *key, uint32_t keyLen, const unsigned cha
 
     if (key == NULL || keyLen == 0 || out == NULL || outLen == NULL)
         return SEC_ERROR_CRYPT_ENCRYPT;
+    if ((uint64_t)IV_LEN + dataLen + TAG_LEN > *outLen)
+        return SEC_ERROR_BUFFER_TOO_SMALL;
     DeriveKey(key, keyLen, aesKey);
     if (RAND_bytes(out, IV_LEN) != 1)
         return SEC_ERROR_CRYPT_ENCRYPT;
@@ -85,6 +89,8 @@ static int Decrypt(const unsigned char *key, uint32_t keyLen, const unsigned cha
 
     if (key == NULL || keyLen == 0 || data == NULL || out == NULL || outLen == NULL || cipherLen < 0)
         return SEC_ERROR_CRYPT_DECRYPT;
+    if ((uint32_t)cipherLen > *outLen)
+        return SEC_ERROR_BUFFER_TOO_SMALL;
     DeriveKey(key, keyLen, aesKey);
     memcpy(tag, data + dataLen - TAG_LEN, TAG_LEN);
     ctx = EVP_CIPHER_CTX_new();
@@ -96,7 +102,10 @@ static int Decrypt(const unsigned char *key, uint32_t keyLen, const unsigned cha
     total += len;
     EVP_CIPHER_CTX_free(ctx);
     if (!ok)
+    {
+        memset(out, 0, (size_t)cipherLen);                /* no unchecked plain text is left */
         return SEC_ERROR_CRYPT_DECRYPT;
+    }
     *outLen = (uint32_t)total;
     return SEC_SUCCESS;
 }
@@ -166,6 +175,8 @@ int SecHashData(uint32_t SessionID, uint32_t dwHashType, const unsigned char *bt
 {
     if (!ValidSession(SessionID) || dwHashType != 1)
         return SEC_UNKNOWN_ERROR;
+    if (*dwHashLen < SHA_DIGEST_LENGTH)
+        return SEC_ERROR_BUFFER_TOO_SMALL;
     SHA1(btData, dwDataLen, btHash);
     *dwHashLen = SHA_DIGEST_LENGTH;
     return SEC_SUCCESS;
@@ -173,7 +184,11 @@ int SecHashData(uint32_t SessionID, uint32_t dwHashType, const unsigned char *bt
 
 int SecGenerateEncryptionKey(uint32_t SessionID, unsigned char *btKey, uint32_t *dwKeyLen, uint32_t *dwKeyType)
 {
-    if (!ValidSession(SessionID) || RAND_bytes(btKey, 16) != 1)
+    if (!ValidSession(SessionID))
+        return SEC_UNKNOWN_ERROR;
+    if (*dwKeyLen < 16)
+        return SEC_ERROR_BUFFER_TOO_SMALL;
+    if (RAND_bytes(btKey, 16) != 1)
         return SEC_UNKNOWN_ERROR;
     *dwKeyLen = 16;
     *dwKeyType = KEY_TYPE_AES128;
@@ -228,12 +243,16 @@ int SecDecryptWSData(uint32_t SessionID, const unsigned char *btKey, uint32_t dw
 
 int SecGetEncryptionKeyPassPhrase(uint32_t SessionID, unsigned char *btKey, uint32_t *dwKeyLen)
 {
+    unsigned char phrase[256];
     int n;
     if (!ValidSession(SessionID))
         return SEC_UNKNOWN_ERROR;
-    n = ReadStoreFile("passphrase", btKey, 256);
+    n = ReadStoreFile("passphrase", phrase, sizeof(phrase));
     if (n < 0)
         return SEC_UNKNOWN_ERROR;
+    if ((uint32_t)n > *dwKeyLen)
+        return SEC_ERROR_BUFFER_TOO_SMALL;
+    memcpy(btKey, phrase, (size_t)n);
     *dwKeyLen = (uint32_t)n;
     return SEC_SUCCESS;
 }

@@ -1,14 +1,16 @@
 /*
  * Stand-in for the Windows kernel32 functions the project imports (Win32Class, WaitEvent, MTimer,
- * CalnoNia.NativeMethods). Built by .ci/run into libkernel32stub.so and mapped for Core.dll by the
- * dllmap entries for kernel32.dll in Core.dll.config. Only the called functions, with Windows'
- * semantics: auto- and manual-reset events, WAIT_TIMEOUT, wait-all and wait-any, and the
- * SYSTEMTIME / FILETIME / TIME_ZONE_INFORMATION layouts that CalnoNia's Common.cs declares.
+ * CalnoNia.NativeMethods). Built by env.sh into libkernel32stub.so and mapped for kernel32.dll by
+ * the dllmap that env.sh adds to the Mono configuration MONO_CONFIG names. Only the called
+ * functions, with Windows' semantics: auto- and manual-reset events, WAIT_TIMEOUT, wait-all and
+ * wait-any, and the SYSTEMTIME / FILETIME / TIME_ZONE_INFORMATION layouts that CalnoNia's
+ * Common.cs declares.
  */
 #define _GNU_SOURCE
 #include <errno.h>
 #include <pthread.h>
 #include <stdint.h>
+#include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <time.h>
@@ -253,13 +255,61 @@ static void RuleFrom(const struct tm *tm, SYSTEMTIME *rule)
     rule->wMinute = (uint16_t)tm->tm_min;
 }
 
-/* The machine's zone from tzdata: biases and, where it has daylight time, this year's changes. */
+/*
+ * The names of the machine's zone (TZ, else /etc/localtime) as the time-zone hive holds them:
+ * make_tz_hive.py lists its zones in zones.txt of the MONO_REGISTRY_PATH folder, one a line as
+ * "tzdata zone<TAB>standard name<TAB>daylight name". Returns 0 for a zone it does not list.
+ */
+static int WindowsZoneNames(char *std, char *dlt)
+{
+    char source[1024] = "", path[1100], line[256], *id, *name;
+    const char *tz = getenv("TZ"), *dir = getenv("MONO_REGISTRY_PATH");
+    ssize_t n;
+    FILE *f;
+    int found = 0;
+
+    if (tz != NULL && *tz != 0)
+        snprintf(source, sizeof(source), "%s", tz[0] == ':' ? tz + 1 : tz);
+    else if ((n = readlink("/etc/localtime", source, sizeof(source) - 1)) > 0)
+        source[n] = 0;
+    id = strstr(source, "zoneinfo/") ? strstr(source, "zoneinfo/") + 9 : source;
+    if (*id == 0)
+        id = "Etc/UTC";                                          /* no zone set: glibc's UTC */
+    if (dir == NULL)
+        return 0;
+    snprintf(path, sizeof(path), "%s/zones.txt", dir);
+    if ((f = fopen(path, "r")) == NULL)
+        return 0;
+    while (!found && fgets(line, sizeof(line), f) != NULL)
+    {
+        line[strcspn(line, "\r\n")] = 0;
+        name = strchr(line, '\t');
+        if (name == NULL || strchr(name + 1, '\t') == NULL)
+            continue;
+        *name++ = 0;
+        if (strcmp(line, id) != 0)
+            continue;
+        *strchr(name, '\t') = 0;
+        strcpy(std, name);
+        strcpy(dlt, name + strlen(name) + 1);
+        found = 1;
+    }
+    fclose(f);
+    return found;
+}
+
+/*
+ * The machine's zone from tzdata: biases and, where it has daylight time, this year's changes,
+ * under the names the hive holds for it. Answers 2 in daylight time, 1 in standard time and 0 for a
+ * zone without daylight time.
+ */
 uint32_t GetTimeZoneInformation(TIME_ZONE_INFORMATION *tzi)
 {
     time_t now = time(NULL), start;
     struct tm tm, prev;
     long stdOff, dstOff = 0;
     int haveDst = 0;
+    char std[256], dlt[256];
 
     memset(tzi, 0, sizeof(*tzi));
     tzset();
@@ -288,9 +338,16 @@ uint32_t GetTimeZoneInformation(TIME_ZONE_INFORMATION *tzi)
         prev = cur;
     }
     tzi->Bias = (int32_t)(-stdOff / 60);
-    ToWide(tzi->StandardName, tzname[0]);
-    ToWide(tzi->DaylightName, tzname[1]);
-    if (haveDst)
-        tzi->DaylightBias = (int32_t)(-(dstOff - stdOff) / 60);
-    return haveDst ? 1 : 0;
+    if (!WindowsZoneNames(std, dlt))
+    {
+        strcpy(std, tzname[0]);
+        strcpy(dlt, tzname[1]);
+    }
+    ToWide(tzi->StandardName, std);
+    ToWide(tzi->DaylightName, dlt);
+    if (!haveDst)
+        return 0;
+    tzi->DaylightBias = (int32_t)(-(dstOff - stdOff) / 60);
+    localtime_r(&now, &tm);
+    return tm.tm_isdst > 0 ? 2 : 1;
 }

@@ -5,6 +5,8 @@ Mono keeps the registry in files under the folder that MONO_REGISTRY_PATH names.
 SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion\\Time Zones\\<zone> there for the Windows zones listed
 below, from the machine's tzdata: Display, Std, Dlt, Index (DWORD) and the 44-byte Tzi value
 (Bias, StandardBias, DaylightBias, StandardDate, DaylightDate; the dates in Windows' rule form).
+It also writes zones.txt there, a line a zone: tzdata zone, standard name and daylight name,
+tab-separated, from which the kernel32 stand-in names the machine's zone.
 
 Usage: make_tz_hive.py REGISTRY_FOLDER
 """
@@ -20,6 +22,7 @@ ZONES = [
     ('W. Europe Standard Time', 110, 'Europe/Berlin', 'Amsterdam, Berlin, Bern, Rome, Stockholm, Vienna', 'W. Europe Standard Time', 'W. Europe Daylight Time'),
     ('Tokyo Standard Time', 235, 'Asia/Tokyo', 'Osaka, Sapporo, Tokyo', 'Tokyo Standard Time', 'Tokyo Daylight Time'),
     ('AUS Eastern Standard Time', 255, 'Australia/Sydney', 'Canberra, Melbourne, Sydney', 'AUS Eastern Standard Time', 'AUS Eastern Daylight Time'),
+    ('UTC', -2147483568, 'Etc/UTC', 'Coordinated Universal Time', 'Coordinated Universal Time', 'Coordinated Universal Time'),
 ]
 
 
@@ -76,6 +79,9 @@ def main(folder):
             for value_name, kind, text_value in values:
                 f.write('<value name="%s"\ntype="%s">%s</value>\n' % (value_name, kind, text_value))
             f.write('</values>\n')
+    with open(os.path.join(folder, 'zones.txt'), 'w') as f:
+        for name, index, zone, display, std, dlt in ZONES:
+            f.write('%s\t%s\t%s\n' % (zone, std, dlt))
 
 
 if __name__ == '__main__':

@@ -61,8 +61,8 @@ namespace CalnoNia
         }
 
         /// <summary>
-        /// True only when a logger is set and zone mZone's verbosity is at least LOG_INFO. Callers
-        /// can check this before building costly messages.
+        /// True only when a logger is set and zone mZone's verbosity is at least LOG_ALWAYS_INFO.
+        /// Callers can check this before building costly messages.
         /// </summary>
         static public bool IsLogging()
         {
@@ -74,8 +74,8 @@ namespace CalnoNia
         }
 
         /// <summary>
-        /// Logs at LOG_ALWAYS_ERROR, the lowest level, so the zone's verbosity does not filter it, but it is still dropped
-        /// while mLogger is null.
+        /// Logs at LOG_ALWAYS_ERROR, the lowest level, so the zone's verbosity does not filter it,
+        /// but it is still dropped while mLogger is null.
         /// </summary>
         static public void LogAlways(String msg)
         {
