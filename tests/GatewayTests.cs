@@ -55,6 +55,27 @@ namespace Tests
         }
 
         [Fact]
+        public void DefaultGraphGeneratorGivesItsTextBeforeAndAfterClearing()
+        {
+            GraphGenerator graphs = new GraphGenerator();
+            graphs.CreateGraph("a");
+            graphs.AddData(new decimal[] { 1, 3 });
+            graphs.CreateGraph("b");
+            graphs.AddData(2m);
+            string file = Path.Combine(Path.GetTempPath(), "graphs" + Guid.NewGuid().ToString("N") + ".txt");
+            graphs.SaveData(file);
+            Assert.StartsWith("a\t1\t3\r\nb\t2\r\n", File.ReadAllText(file));
+
+            graphs.IncludeHistogram(HistogramType.EVEN, 3);
+            graphs.ClearData();
+            Assert.StartsWith("a\r\nb\r\n", graphs.ToString());
+            Assert.DoesNotContain("Histogram", graphs.ToString());
+            graphs.Clear();
+            Assert.Equal(0, graphs.NumGraphs);
+            Assert.Equal("", graphs.ToString());
+        }
+
+        [Fact]
         public void ConversionsRoundTripAndCutToLength()
         {
             Assert.Equal(-1234.5678m, ConvertUtils.CGwRDBNumber2Decimal(ConvertUtils.Decimal2CGwRDBNumber(-1234.5678m)));
@@ -159,6 +180,17 @@ namespace Tests
         {
             public string Name;
             public int Count;
+        }
+
+        [Fact]
+        public void XmlSerializedToAFileReadsBack()
+        {
+            GatewayXmlSerializer xml = new GatewayXmlSerializer();
+            string file = Path.Combine(Path.GetTempPath(), "xml" + Guid.NewGuid().ToString("N") + ".xml");
+            xml.Serialize(new Settings { Name = "file", Count = 5 }, file);
+            Settings read = (Settings)xml.Deserialize(typeof(Settings), file);
+            Assert.Equal("file", read.Name);
+            Assert.Equal(5, read.Count);
         }
 
         [Fact]

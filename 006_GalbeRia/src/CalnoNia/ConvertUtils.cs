@@ -341,9 +341,8 @@ namespace CalnoNia
             Decoder decoder = new ASCIIEncoding().GetDecoder();
             char[] chars = new char[maxLen];
 
-            // ignore the returned byte count (since the output still may have more
-            // than maxLen characters, depending upon whether the input is Unicode
-            // or not).
+            // at most maxLen bytes are decoded, one character each, so the count never
+            // passes maxLen and the cut below is only a guard.
             int charCount = decoder.GetChars(bytes, 0, Math.Min(bytes.Length, maxLen), chars, 0);
             string result = new string(chars);
             if (charCount > maxLen)

@@ -250,8 +250,8 @@ namespace GalbeRia.EGateway
         {
             get 
             {
-                // Counts rows only. Names are kept in a separate list, and after ClearData they
-                // can outnumber the rows.
+                // Counts rows; mNames holds one name per row, and ClearData and Clear keep the two
+                // lists the same length.
                 return mRows.Count;
             }
         }
@@ -419,7 +419,8 @@ namespace GalbeRia.EGateway
         public void Clear()
         {
             ClearData();
-            // Names are cleared last; ClearData alone leaves them in place.
+            // The graphs and their names go too; ClearData alone keeps them.
+            mRows.Clear();
             mNames.Clear();           
             
         }
@@ -696,12 +697,17 @@ namespace GalbeRia.EGateway
                 }
             }
 
-            if (mIncludeHistogram && !IsEmpty())
+            // A histogram needs two or more buckets (or custom cutoffs) and values to range over;
+            // min above max means no values, and a graph with none gets no histogram.
+            int numBuckets = mHistogramType == HistogramType.CUSTOM ? (mHistogramBuckets == null ? 0 : mHistogramBuckets.Length) : mNumHistogramBuckets;
+            if (mIncludeHistogram && !IsEmpty() && numBuckets >= 2 && mMinValue <= mMaxValue)
             {
                 CreateBuckets();
                 CreateHistograms();
                 for (int i = 0; i < mHistograms.Length; i++)
                 {
+                    if (GetNumValues(i) == 0)
+                        continue;
                     sb.Append(mColDelimiter).Append("Histogram").Append(mRowDelimiter).Append(GetName(i)).Append(mColDelimiter);
                     sb.Append(mHistograms[i].ToString());
                 }

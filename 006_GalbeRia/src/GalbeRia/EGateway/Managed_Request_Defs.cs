@@ -330,8 +330,8 @@ namespace GalbeRia.EGateway
 				LogMsg( 0, "RequestContext - no MR_TIME_CREATED" );
 				return mValid;
 			}
-			// A request decoded with EndPointGuidId always ends up invalid here, because IsValid
-			// rejects GUID endpoints.
+			// A request decoded with EndPointGuidId is valid here when its GUID is not empty and it
+			// has a timeout.
 			return IsValid();
 		}
 

@@ -28,6 +28,9 @@ namespace GalbeRia.EGateway
             // CreateWriter sets CloseOutput, so this writer owns fs and closing it also closes the
             // file. The output has no XML declaration and is indented.
             XmlWriter xw = CreateWriter(fs);
+            // An empty whitespace node moves the writer out of its start state, where
+            // XmlSerializer would call WriteStartDocument, which a Fragment writer refuses.
+            xw.WriteWhitespace("");
 
             // Serialize the object, closes the Fragment-type writer
             ser.Serialize(xw, o);
