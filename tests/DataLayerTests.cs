@@ -223,6 +223,10 @@ namespace Tests
                 Assert.Equal(500000, ((OracleCommand)cmd).FetchSize);
                 db.SetCmdFetchSize(cmd, false, 1000);
                 Assert.Equal(500000, ((OracleCommand)cmd).FetchSize);
+                cmd.CommandText = "SELECT HierID, HierType FROM HIERARCHY";
+                cmd.ExecuteReader().Dispose();
+                db.SetCmdFetchSize(cmd, true, 1000000);
+                Assert.True(((OracleCommand)cmd).FetchSize > 500000);
             }
         }
 
@@ -246,6 +250,7 @@ namespace Tests
             {
                 SharedDbConnection shared = new SharedDbConnection { Connection = owner.Connection, DbSettings = owner.DbSettings };
                 DatabaseConnection db = new DatabaseConnection(shared);
+                Assert.False(db.IsBulkInsertSupported());
                 Assert.Same(owner.Connection, db.Connection);
                 Assert.Same(owner.DbSettings, db.DbSettings);
                 using (IDataReader r = db.ExecuteReaderSql("SELECT COUNT(*) FROM HIERARCHY"))

@@ -100,8 +100,11 @@ namespace Tests
                 IDbTransaction trans = db.Connection.BeginTransaction();
                 db.ExecuteSql("INSERT INTO DBTEST (Name) VALUES ('rolled back')", trans);
                 Assert.Equal(1, Count(db, "Name = 'rolled back'", trans));
+                long inTrans = new SqlInsert("DBTEST", db, trans).Let(i => i.Add("Name", "in transaction")).Run();
+                Assert.Equal(inTrans, db.GetLastIdentity(trans, "DBTEST"));
                 trans.Rollback();
                 Assert.Equal(0, Count(db, "Name = 'rolled back'"));
+                Assert.ThrowsAny<Exception>(() => db.ExecuteSql("UPDATE DBTEST SET Num = :Unbound WHERE ID = 0"));
             }
         }
 

@@ -115,6 +115,11 @@ namespace Tests
                 long id = AddSecureDetail(db, "card data", 2);
                 Assert.Equal("card data", ReadSecureDetail(db, id));
                 Assert.True(manager.IsKeyDbOk());
+                SqlInsert garbage = new SqlInsert("SECURE_DETAIL", db);
+                garbage.Add("EncryptionKeyID", 2);
+                garbage.Add("SecureData", Encoding.ASCII.GetBytes("data that does not decrypt"));
+                garbage.RunNoId();
+                Assert.False(manager.IsKeyDbOk());
             }
         }
 
@@ -163,6 +168,9 @@ namespace Tests
                 Assert.Equal(27, info.ExpirationYear);
                 Assert.Equal(3, info.ExpirationMonth);
                 Assert.Equal("XXXXXXXXXXXX0004", CCUtils.GetAccountInfo(db, updated, true).AccountNumber);
+                byte[] odd = CCUtils.UpdateAccountInfo(db, updated, new CCUtils.AccountInfo { AccountNumber = "378282246310005" });
+                Assert.Equal("378282246310005", CCUtils.GetAccountInfo(db, odd, false).AccountNumber);
+                Assert.Equal(27, CCUtils.GetAccountInfo(db, odd, false).ExpirationYear);
                 Assert.Null(DbUtils.DecryptDBData(db, updated.Take(updated.Length - 1).ToArray()));
             }
         }

@@ -422,9 +422,9 @@ namespace Elmetor.PerformanceLibrary
 
                 {
                     JOB_TYPE jobType = JOB_TYPE.SAVE_TO_DB;
-                    // The save job uses the shorter period of the collections that are on (a
-                    // frequency of 0 is off), so it keeps pace with the faster producer. For
-                    // example SQL 60 and counters 300 gives 60, SQL 0 and counters 300 gives 300.
+                    // The save job uses the shorter of the two collection frequencies, skipping one
+                    // that is 0 or less, so it keeps pace with the faster producer. For example SQL
+                    // 60 and counters 300 gives 60, SQL 0 and counters 300 gives 300.
                     int frq = mConfigHelper.CollectSqlFrq > 0 && (mConfigHelper.CollectPerfCntFrq <= 0 || mConfigHelper.CollectSqlFrq < mConfigHelper.CollectPerfCntFrq) ?
                         mConfigHelper.CollectSqlFrq : mConfigHelper.CollectPerfCntFrq;
 

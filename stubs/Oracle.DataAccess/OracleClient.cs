@@ -60,7 +60,9 @@ namespace Oracle.DataAccess.Client
                 b.Database = Part(value, @"\(SERVICE_NAME=([^)]*)\)") ?? "";
                 b.UserID = Part(value, @"USER ID=([^;]*)") ?? "";
                 b.Password = Part(value, @"Password=([^;]*)") ?? "";
-                b.AllowUserVariables = true;
+                // A command runs in the connection's open transaction, as on Oracle, whether or
+                // not its Transaction is set.
+                b.IgnoreCommandTransaction = true;
                 Inner.ConnectionString = b.ConnectionString;
             }
         }
@@ -215,7 +217,8 @@ namespace Oracle.DataAccess.Client
         /// <summary>With a count, each parameter's value is an array and the statement runs once a row.</summary>
         public int ArrayBindCount { get; set; }
         public long FetchSize { get; set; } = 131072;
-        public long RowSize { get { return 0; } }
+        /// <summary>The bytes of one row of the last result read: its columns' sizes summed.</summary>
+        public long RowSize { get; private set; }
 
         public override string CommandText { get; set; }
         public override int CommandTimeout { get; set; } = 30;
@@ -308,7 +311,14 @@ namespace Oracle.DataAccess.Client
 
         protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
         {
-            return new OracleDataReader(Build().ExecuteReader(behavior));
+            OracleDataReader reader = new OracleDataReader(Build().ExecuteReader(behavior));
+            DataTable schema = reader.GetSchemaTable();
+            RowSize = 0;
+            for (int i = 0; schema != null && i < schema.Rows.Count; i++)
+            {
+                RowSize += Convert.ToInt64(schema.Rows[i]["ColumnSize"]);
+            }
+            return reader;
         }
     }
 

@@ -201,7 +201,8 @@ namespace CalnoNia
 
 			for (j = 0, k = 0; j < count; j++)
 			{
-				packed[j] = (byte)((atoh(unpacked[k++]) << 4) + atoh(unpacked[k]));
+				// An odd count leaves the last byte's low nibble 0.
+				packed[j] = (byte)((atoh(unpacked[k++]) << 4) + (k < unpacked.Length ? atoh(unpacked[k]) : 0));
 				k++;
 			}
 

@@ -133,7 +133,8 @@ namespace CalnoNia
 
         /// <summary>
         /// Data encrypted with EKEY key keyId, behind a CSecureDetailHeader that carries the key id,
-        /// so DecryptDBData finds the key again. Null when the key cannot be had or encryption fails.
+        /// so DecryptDBData finds the key again. Null for null data, or when the key cannot be had or
+        /// encryption fails.
         /// </summary>
         public static byte[] EncryptDBData(DatabaseConnection conn, byte[] data, int keyId, int keyType)
         {
@@ -247,6 +248,10 @@ namespace CalnoNia
 
         private static byte[] Seal(byte[] key, byte[] data, int keyId, int keyType)
         {
+            if (data == null)
+            {
+                return null;
+            }
             byte[] cipher = new byte[data.Length + 200];
             uint cipherLen = (uint)cipher.Length;
             if (SecurityApi.SecEncryptData(key, (uint)key.Length, (uint)keyType, data, (uint)data.Length, cipher, ref cipherLen) != SecurityApi.ESECRc.SEC_SUCCESS)

@@ -150,12 +150,12 @@ namespace CalnoNia
                     {
                         bTestOk = CompareBinaryData(btDecrData, btDecrDataOld);
 
-                    btEncrData = null;
-                    btEncrData = DbUtils.EncryptDBData(dbConn, btDecrData, DbUtils.GetLatestKeyID(dbConn, 11), 11);
-                    if (btEncrData == null)
-                    {
-                        bTestOk = false;
-                    }
+                        btEncrData = null;
+                        btEncrData = DbUtils.EncryptDBData(dbConn, btDecrData, DbUtils.GetLatestKeyID(dbConn, 11), 11);
+                        if (btEncrData == null)
+                        {
+                            bTestOk = false;
+                        }
                     }
                 }
             }

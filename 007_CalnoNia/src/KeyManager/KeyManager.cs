@@ -11,7 +11,7 @@ namespace KeyManager
 {
     /// <summary>
     /// Moves encryption keys and the passphrase from an SDATA key database into the EKEY and
-    /// PPHRASE tables of the KEY database, and checks that stored card data still decrypts and
+    /// PPHRASE tables of the Cache database, and checks that stored card data still decrypts and
     /// re-encrypts.
     /// </summary>
     public class KeyManager
@@ -20,8 +20,8 @@ namespace KeyManager
         DatabaseSettings mDbSettingsTransaction = null;
 
         /// <summary>
-        /// Both settings are resolved once here and reused by every method: KEY holds EKEY and
-        /// PPHRASE, and MCRDTLDB holds KEY_ROTATION_STATUS, KEY_DB_INFO and SECURE_DETAIL.
+        /// Both settings are resolved once here and reused by every method: Cache holds EKEY and
+        /// PPHRASE, and TotalsPosting holds KEY_ROTATION_STATUS, KEY_DB_INFO and SECURE_DETAIL.
         /// </summary>
         public KeyManager() 
         {
@@ -400,7 +400,7 @@ namespace KeyManager
 
         /// <summary>
         /// Passes only when the passphrase can be read and both the lowest and the highest
-        /// SecureDetailID rows decrypt and re-encrypt under the latest KEY key ID. An empty
+        /// SecureDetailID rows decrypt and re-encrypt under the latest Cache key ID. An empty
         /// SECURE_DETAIL table passes.
         /// </summary>
         public bool IsKeyDbOk()
@@ -444,7 +444,8 @@ namespace KeyManager
 
         /// <summary>
         /// Decrypts the first row returned by sql and re-encrypts the plaintext with the latest key
-        /// ID of the KEY alias. Nothing is written back. No row counts as success.
+        /// ID of the Cache alias. Nothing is written back. No row counts as success; a row that does
+        /// not decrypt counts as failure.
         /// </summary>
         private bool TestDecryptEncrypt(DatabaseConnection dbConn, string sql, byte[] passphrase, uint passphraseLen)
         {

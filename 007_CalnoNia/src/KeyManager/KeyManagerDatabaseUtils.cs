@@ -62,7 +62,8 @@ namespace KeyManager
         }
 
         /// <summary>
-        /// KeyManager is tested before Cache, and the first failure stops the second test.
+        /// Cache is tested for EKEY and then for PPHRASE, and the first failure stops the second
+        /// test.
         /// </summary>
         public static void CheckDatabaseSettings()
         {
@@ -140,7 +141,7 @@ namespace KeyManager
         }
 
         /// <summary>
-        /// Both tables are created on the KeyManager alias's database. Nothing here checks for
+        /// Both tables are created on the Cache alias's database. Nothing here checks for
         /// existing tables, so on a database that already has them the first CREATE raises an
         /// error.
         /// </summary>

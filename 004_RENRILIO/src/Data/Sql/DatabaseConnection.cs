@@ -889,17 +889,14 @@ namespace RENRILIO.Data.Sql
             return false;
         }
 
-        /// <summary>
-        /// Uses mDbHelper without loading it first; see DbHelper.
-        /// </summary>
         public void SetCmdFetchSize(IDbCommand cmd, bool rowsOrSize, int rowsToFetchOrFetchSize)
         {
-            mDbHelper.SetCmdFetchSize(cmd, rowsOrSize, rowsToFetchOrFetchSize);
+            DbHelper.SetCmdFetchSize(cmd, rowsOrSize, rowsToFetchOrFetchSize);
         }
 
         public bool IsBulkCopySupported()
         {
-            return mDbHelper.IsBulkCopySupported();
+            return DbHelper.IsBulkCopySupported();
         }
 
         /// <summary>
@@ -907,7 +904,7 @@ namespace RENRILIO.Data.Sql
         /// </summary>
         public void BulkCopy(string tableName, DataTable dataTable)
         {
-            mDbHelper.BulkCopy(Connection, tableName, dataTable);
+            DbHelper.BulkCopy(Connection, tableName, dataTable);
         }
 
         /// <summary>
@@ -919,17 +916,17 @@ namespace RENRILIO.Data.Sql
         /// <param name="rowState">Data table row state</param>
         public void BulkCopy(string tableName, DataTable dataTable, DataRowState rowState)
         {
-            mDbHelper.BulkCopy(Connection, tableName, dataTable, rowState);
+            DbHelper.BulkCopy(Connection, tableName, dataTable, rowState);
         }
 
         public void BulkCopy(IDbTransaction trans, string tableName, DataTable dataTable)
         {
-            mDbHelper.BulkCopy(Connection, trans, tableName, dataTable);
+            DbHelper.BulkCopy(Connection, trans, tableName, dataTable);
         }
 
         public bool IsBulkUpdateSupported()
         {
-            return mDbHelper.IsBulkUpdateSupported();
+            return DbHelper.IsBulkUpdateSupported();
         }
 
         public void BulkUpdate(
@@ -938,7 +935,7 @@ namespace RENRILIO.Data.Sql
             string[] whereColumns
             )
         {
-            mDbHelper.BulkUpdate(Connection, trans, bulkTable, whereColumns);
+            DbHelper.BulkUpdate(Connection, trans, bulkTable, whereColumns);
         }
 
         /// <summary>
@@ -946,7 +943,7 @@ namespace RENRILIO.Data.Sql
         /// </summary>
         public bool IsBulkDeleteSupported()
         {
-            return mDbHelper.IsBulkDeleteSupported();
+            return DbHelper.IsBulkDeleteSupported();
         }
 
         /// <summary>
@@ -959,12 +956,12 @@ namespace RENRILIO.Data.Sql
         /// </param>
         public void BulkDelete(IDbTransaction trans, BulkTable bulkTable)
         {
-            mDbHelper.BulkDelete(Connection, trans, bulkTable);
+            DbHelper.BulkDelete(Connection, trans, bulkTable);
         }
 
         public bool IsBulkInsertSupported()
         {
-            return mDbHelper.IsBulkInsertSupported();
+            return DbHelper.IsBulkInsertSupported();
         }
 
         public void BulkInsert(
@@ -972,7 +969,7 @@ namespace RENRILIO.Data.Sql
             BulkTable bulkTable
             )
         {
-            mDbHelper.BulkInsert(Connection, trans, bulkTable);
+            DbHelper.BulkInsert(Connection, trans, bulkTable);
         }
 	}
 }
