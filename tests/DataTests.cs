@@ -199,7 +199,10 @@ namespace Tests
         {
             using (DatabaseConnection db = Open())
             {
-                Assert.Equal(1L, CRvcHierarchy.GetEnterpriseHierStrucID(db));
+                IDbTransaction trans = db.Connection.BeginTransaction();
+                db.ExecuteSql("UPDATE HIERARCHY_STRUCTURE SET HierStrucID = 77 WHERE HierStrucID = 1", trans);
+                Assert.Equal(77L, CRvcHierarchy.GetEnterpriseHierStrucID(db));
+                trans.Rollback();
             }
         }
     }

@@ -39,7 +39,8 @@ namespace Tests
             string text = File.ReadAllText(file);
             Assert.Contains("latency\t1\t2\t3\t4\r\n", text);
             Assert.Contains("size\t10\r\n", text);
-            Assert.Contains("latency\t4\t1\t4\t2.5\t" + MathUtils.StDev(new decimal[] { 1, 2, 3, 4 }), text);
+            // The population deviation of 1 to 4 is sqrt(5 / 4), to the 15 digits of a double.
+            Assert.Contains("latency\t4\t1\t4\t2.5\t1.11803398874989", text);
             Assert.Contains("<= 2:\t\t2\r\n2...5:\t\t2\r\n> 5:\t\t0\r\n", text);
             Assert.Equal("<= 2:\t\t2\r\n2...5:\t\t2\r\n> 5:\t\t0\r\n", new Histogram(new decimal[] { 2, 5 }).Let(h => h.AddValues(new decimal[] { 1, 2, 3, 4 })).ToString());
 
@@ -246,6 +247,8 @@ namespace Tests
             {
                 uiThread = Thread.CurrentThread.ManagedThreadId;
                 bridge = new ThreadBridge("state", (state, data) => state + ":" + data + ":" + Thread.CurrentThread.ManagedThreadId);
+                // Mono posts ExitThread's quit to the main form's thread, or else to the first UI thread.
+                context.MainForm = bridge;
                 Application.Run(context);
                 bridge.Dispose();
             });
@@ -257,6 +260,7 @@ namespace Tests
             Assert.Equal("state:in:" + uiThread, bridge.FireDelegate("in"));
             Assert.Equal("state:direct:" + Thread.CurrentThread.ManagedThreadId, bridge.FireDelegateDirectly("direct"));
             bridge.Invoke(new Action(context.ExitThread));
+            Assert.True(ui.Join(10000));
         }
     }
 }
