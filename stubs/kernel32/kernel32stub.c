@@ -262,7 +262,7 @@ static void RuleFrom(const struct tm *tm, SYSTEMTIME *rule)
  */
 static int WindowsZoneNames(char *std, char *dlt)
 {
-    char source[1024] = "", path[1100], line[256], *id, *name;
+    char source[1024] = "", path[1100], line[800], zone[256], *id;
     const char *tz = getenv("TZ"), *dir = getenv("MONO_REGISTRY_PATH");
     ssize_t n;
     FILE *f;
@@ -272,7 +272,8 @@ static int WindowsZoneNames(char *std, char *dlt)
         snprintf(source, sizeof(source), "%s", tz[0] == ':' ? tz + 1 : tz);
     else if ((n = readlink("/etc/localtime", source, sizeof(source) - 1)) > 0)
         source[n] = 0;
-    id = strstr(source, "zoneinfo/") ? strstr(source, "zoneinfo/") + 9 : source;
+    id = strstr(source, "zoneinfo/");
+    id = id != NULL ? id + 9 : source;
     if (*id == 0)
         id = "Etc/UTC";                                          /* no zone set: glibc's UTC */
     if (dir == NULL)
@@ -281,19 +282,7 @@ static int WindowsZoneNames(char *std, char *dlt)
     if ((f = fopen(path, "r")) == NULL)
         return 0;
     while (!found && fgets(line, sizeof(line), f) != NULL)
-    {
-        line[strcspn(line, "\r\n")] = 0;
-        name = strchr(line, '\t');
-        if (name == NULL || strchr(name + 1, '\t') == NULL)
-            continue;
-        *name++ = 0;
-        if (strcmp(line, id) != 0)
-            continue;
-        *strchr(name, '\t') = 0;
-        strcpy(std, name);
-        strcpy(dlt, name + strlen(name) + 1);
-        found = 1;
-    }
+        found = sscanf(line, "%255[^\t]\t%255[^\t]\t%255[^\r\n]", zone, std, dlt) == 3 && strcmp(zone, id) == 0;
     fclose(f);
     return found;
 }
