@@ -56,11 +56,12 @@ namespace Tests
         public void DecryptorDecryptsWhatTheFrameworksDesMade()
         {
             byte[] key = Encoding.ASCII.GetBytes("abcdefgh");
+            byte[] iv = Encoding.ASCII.GetBytes("12345678");
             byte[] plain = Encoding.ASCII.GetBytes("secret password");
             DES des = new DESCryptoServiceProvider { Mode = CipherMode.CBC };
-            byte[] cipher = des.CreateEncryptor(key, key).TransformFinalBlock(plain, 0, plain.Length);
+            byte[] cipher = des.CreateEncryptor(key, iv).TransformFinalBlock(plain, 0, plain.Length);
 
-            Assert.Equal(plain, new Decryptor(EncryptionAlgorithm.Des).Decrypt(cipher, key));
+            Assert.Equal(plain, new Decryptor(EncryptionAlgorithm.Des) { IV = iv }.Decrypt(cipher, key));
         }
     }
 }

@@ -105,7 +105,7 @@ namespace Tests
             Directory.CreateDirectory(dir);
             File.WriteAllText(Path.Combine(dir, "Common.xml"), "<?xml version=\"1.0\"?><Common><DefaultGatewayUrl>http://common:81/g</DefaultGatewayUrl></Common>");
             File.WriteAllText(Path.Combine(dir, "EGateway.xml"), "<EGateway><DefaultGatewayUrl>https://gw.test:8443/EGateway/EGateway.asmx</DefaultGatewayUrl></EGateway>");
-            File.WriteAllText(Path.Combine(dir, "EGatewayText.xml"), "<EGatewayText><Greeting>Hello</Greeting></EGatewayText>");
+            File.WriteAllText(Path.Combine(dir, "EGatewayText.xml"), "<!-- texts --><EGatewayText><Greeting>Hello</Greeting></EGatewayText>");
             try
             {
                 SimphonySettings.DefaultRootPath = dir;
@@ -259,6 +259,30 @@ namespace Tests
                     Assert.True(db.GetInt64(r, 0) >= 1);
                 }
             }
+            new DatabaseConnection((SharedDbConnection)null).Dispose();
+        }
+
+        [Fact]
+        public void HelperIsFoundInARelativePrivateBinPathFromAnotherDirectory()
+        {
+            string before = Environment.CurrentDirectory;
+            AppDomain domain = AppDomain.CreateDomain("PrivateBin", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, PrivateBinPath = "." });
+            try
+            {
+                domain.DoCallBack(LoadOracleHelperElsewhere);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                Environment.CurrentDirectory = before;
+            }
+        }
+
+        private static void LoadOracleHelperElsewhere()
+        {
+            Environment.CurrentDirectory = Path.GetTempPath();
+            if (DbHelperLoader.LoadHelper(new DatabaseSettings(DatabaseSourceType.Oracle, "127.0.0.1", "MCRSPOS", "u", "p", false)) == null)
+                throw new Exception("no helper");
         }
 
         [Fact]

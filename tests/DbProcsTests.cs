@@ -46,6 +46,54 @@ namespace Tests
             return text;
         }
 
+        /// <summary>Closes each message box the dialog shows until its thread ends, and gives their texts.</summary>
+        private static string PopupsUntilTheEnd(Thread ui)
+        {
+            string texts = "";
+            Form shown = null;
+            for (int i = 0; i < 200 && !ui.Join(50); i++)
+            {
+                Form box = Application.OpenForms.Cast<Form>().ToArray().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm" && f.Visible);
+                if (box == null || box == shown)
+                    continue;
+                shown = box;
+                texts += Field<string>(box, "msgbox_text") + "|";
+                box.BeginInvoke(new Action(box.Close));
+            }
+            Assert.True(ui.Join(0));
+            return texts;
+        }
+
+        private static CreateEnterpriseRole Open(DatabaseConnection db, out Thread ui)
+        {
+            CreateEnterpriseRole dlg = null;
+            ui = new Thread(() =>
+            {
+                using (Program.mainForm = new MainForm(db, 1, 1, "oracle"))
+                using (dlg = new CreateEnterpriseRole(db, 1, 1, "oracle"))
+                    dlg.ShowDialog();
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+            WaitFor(() => dlg != null && dlg.IsHandleCreated && On(dlg, () => dlg.Visible));
+            return dlg;
+        }
+
+        private static void PickFirstEmployee(CreateEnterpriseRole dlg)
+        {
+            MethodInfo pick = dlg.GetType().GetMethod("lnkSelectEmployee_LinkClicked", BindingFlags.NonPublic | BindingFlags.Instance);
+            dlg.BeginInvoke(new Action(() => pick.Invoke(dlg, new object[] { null, null })));
+            Form picker = null;
+            WaitFor(() => (picker = OpenForm(dlg, "SelectEmployee")) != null);
+            picker.Invoke(new Action(() =>
+            {
+                ListView list = Field<ListView>(picker, "lvEmployees");
+                list.Items[0].Selected = true;
+                Field<Button>(picker, "btnOK").PerformClick();
+            }));
+        }
+
         private static long Count(DatabaseConnection db, string sql)
         {
             using (IDataReader r = db.ExecuteReaderSql("SELECT COUNT(*) " + sql))
@@ -76,17 +124,8 @@ namespace Tests
             {
                 foreach (int taken in new[] { 1, 2, 4 })
                     db.ExecuteSql("INSERT INTO ROLE (HierStrucID, ObjectNumber, NameID, RoleType) VALUES (1, " + taken + ", 0, 1)");
-                CreateEnterpriseRole dlg = null;
-                Thread ui = new Thread(() =>
-                {
-                    using (Program.mainForm = new MainForm(db, 1, 1, "oracle"))
-                    using (dlg = new CreateEnterpriseRole(db, 1, 1, "oracle"))
-                        dlg.ShowDialog();
-                });
-                ui.SetApartmentState(ApartmentState.STA);
-                ui.IsBackground = true;
-                ui.Start();
-                WaitFor(() => dlg != null && dlg.IsHandleCreated && On(dlg, () => dlg.Visible));
+                Thread ui;
+                CreateEnterpriseRole dlg = Open(db, out ui);
                 Func<string> written = () => Count(check, "FROM ROLE") + "/" + Count(check, "FROM STRING_NUMBERS") + "/" + Count(check, "FROM AUDIT_TRAIL");
                 string before = written();
                 Button create = Field<Button>(dlg, "btnCreate");
@@ -95,16 +134,7 @@ namespace Tests
 
                 Assert.Equal("No employee selected", Popup(dlg, create.PerformClick));
 
-                MethodInfo pick = dlg.GetType().GetMethod("lnkSelectEmployee_LinkClicked", BindingFlags.NonPublic | BindingFlags.Instance);
-                dlg.BeginInvoke(new Action(() => pick.Invoke(dlg, new object[] { null, null })));
-                Form picker = null;
-                WaitFor(() => (picker = OpenForm(dlg, "SelectEmployee")) != null);
-                picker.Invoke(new Action(() =>
-                {
-                    ListView list = Field<ListView>(picker, "lvEmployees");
-                    list.Items[0].Selected = true;
-                    Field<Button>(picker, "btnOK").PerformClick();
-                }));
+                PickFirstEmployee(dlg);
                 WaitFor(() => On(dlg, () => number.Text) == "3");
                 Assert.StartsWith("<<Role generated on ", On(dlg, () => name.Text));
                 Assert.Equal("Cashier", On(dlg, () => Field<TextBox>(dlg, "txtEmployeeName").Text));
@@ -112,6 +142,8 @@ namespace Tests
                 dlg.Invoke(new Action(() => number.Text = ""));
                 Assert.Equal("Invalid Role Number", Popup(dlg, create.PerformClick));
                 dlg.Invoke(new Action(() => number.Text = "0"));
+                Assert.Equal("Invalid Role Number", Popup(dlg, create.PerformClick));
+                dlg.Invoke(new Action(() => number.Text = "3a"));
                 Assert.Equal("Invalid Role Number", Popup(dlg, create.PerformClick));
                 dlg.Invoke(new Action(() => { number.Text = "3"; name.Text = ""; }));
                 Assert.Equal("Enter a name for this Role.", Popup(dlg, create.PerformClick));
@@ -141,6 +173,31 @@ namespace Tests
 
                 dlg.Invoke(new Action(dlg.Close));
                 Assert.True(ui.Join(10000));
+
+                // A failed insert rolls the whole role back, says why and ends the dialog.
+                string[][] refusals = {
+                    new[] { "STRING_TABLE", "StringText <> 'Refused'", "Error adding to string table: ", "Could not create new string in string table|" },
+                    new[] { "ROLE_PRIVILEGE", "PrivilegeNumber <> 3001 OR RoleID <= " + role, "Error creating role privilege: ", "|Error creating role: " } };
+                foreach (string[] refusal in refusals)
+                {
+                    db.ExecuteSql("ALTER TABLE " + refusal[0] + " ADD CONSTRAINT Refused CHECK (" + refusal[1] + ")");
+                    try
+                    {
+                        dlg = Open(db, out ui);
+                        PickFirstEmployee(dlg);
+                        WaitFor(() => On(dlg, () => Field<TextBox>(dlg, "txtRoleNumber").Text) == "5");
+                        dlg.Invoke(new Action(() => Field<TextBox>(dlg, "txtRoleName").Text = "Refused"));
+                        dlg.BeginInvoke(new Action(Field<Button>(dlg, "btnCreate").PerformClick));
+                        string shown = PopupsUntilTheEnd(ui);
+                        Assert.StartsWith(refusal[2], shown);
+                        Assert.Contains(refusal[3], shown);
+                    }
+                    finally
+                    {
+                        db.ExecuteSql("ALTER TABLE " + refusal[0] + " DROP CONSTRAINT Refused");
+                    }
+                    Assert.Equal(after, written());
+                }
             }
         }
     }

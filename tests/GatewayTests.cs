@@ -97,11 +97,13 @@ namespace Tests
             Assert.Equal("1,,x", ConvertUtils.ArrayListToCSV(new ArrayList { 1, null, "x" }));
             Assert.Equal("abc", ConvertUtils.AsciiBytesToString(System.Text.Encoding.ASCII.GetBytes("abcdef"), 3));
             Assert.Equal("ab\0\0", ConvertUtils.AsciiBytesToString(System.Text.Encoding.ASCII.GetBytes("ab"), 4));
+            Assert.Equal("select Name from t", ConvertUtils.ReplaceNoCase("select name from t", "NAME", "Name"));
 
             Assert.Equal("abc", StringUtil.Truncate("abcdef", 3));
             Assert.True(StringUtil.IsBlank("  "));
             Assert.Equal("", StringUtil.BlankIfNull(null));
             Assert.Equal("report", FilenameManipulator.StripFilePathExt(@"C:\logs\report.txt"));
+            Assert.Equal("report", FilenameManipulator.StripFilePathExt(@"C:\logs.old\report.txt"));
             Assert.Equal("report.txt", FilenameManipulator.StripFilePath(@"C:\logs\report.txt"));
         }
 
@@ -127,6 +129,10 @@ namespace Tests
             Assert.Equal(new byte[] { 9, 8, 7 }, frame.mContainer[0].mData);
 
             Assert.Throws<MemoryStreamSerializer.DeserializerException>(() => new MsgFrame().Unpack(packed.AsSpan(0, 12).ToArray()));
+            MemoryStream text = new MemoryStream();
+            MemoryStreamSerializer.Serialize(text, "cut short");
+            string read;
+            Assert.Throws<MemoryStreamSerializer.DeserializerException>(() => MemoryStreamSerializer.Deserialize(new MemoryStream(text.ToArray(), 0, 10), out read));
             packed[0] ^= 0xFF;
             Assert.ThrowsAny<MemoryStreamSerializer.SerializerBaseException>(() => new MsgFrame().Unpack(packed));
         }
@@ -209,6 +215,9 @@ namespace Tests
             settings.RemoveKey("Retries");
             Assert.Equal(9, settings.GetValue("Retries", 9));
             settings.SetValue("Mode", "slow");
+            settings.Write();
+            settings.InitWithDefaults(new string[,] { { "Mode", "fast" } });
+            Assert.Equal("slow", settings.GetValue("Mode", ""));
             settings.RestoreDefaults();
             Assert.Equal("fast", settings.GetValue("Mode", ""));
 
@@ -222,6 +231,7 @@ namespace Tests
             File.WriteAllText(file, File.ReadAllText(file).Replace("<Count>", "<Extra>1</Extra><Count>"));
             Assert.ThrowsAny<InvalidOperationException>(() => xml.Deserialize(typeof(Settings), file));
             Assert.Equal("gw", ((Settings)GatewayXmlSerializer.StringToObject(GatewayXmlSerializer.ObjectToString(read), typeof(Settings))).Name);
+            Assert.Equal('<', GatewayXmlSerializer.ObjectToString(read)[0]);
 
             Assert.Equal("EID: WSID [0] SSID [0] IsGuid [False] Guid []", new EndPointID().ToString());
             Assert.Equal("gw.test", new NetCredentials("u", "p", "https://gw.test:8443/EGateway").GetHostFromUrl());

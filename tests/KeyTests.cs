@@ -91,6 +91,15 @@ namespace Tests
                 ProvideOldKeyDatabase(db);
                 KeyManager.KeyManager manager = new KeyManager.KeyManager();
                 Assert.True(manager.IsOkToProceed());
+                db.ExecuteSql("RENAME TABLE KEY_ROTATION_STATUS TO KRS_AWAY");
+                try
+                {
+                    Assert.True(manager.IsOkToProceed());
+                }
+                finally
+                {
+                    db.ExecuteSql("RENAME TABLE KRS_AWAY TO KEY_ROTATION_STATUS");
+                }
                 Assert.True(manager.IsKeyNeedsToBeMovedToCacheDb());
 
                 string status = null;

@@ -161,7 +161,7 @@ namespace Tests
                 case EncryptionAlgorithm.Rijndael: cipher = new RijndaelManaged(); break;
                 default: cipher = new TripleDESCryptoServiceProvider(); break;
             }
-            byte[] iv = key.Take(cipher.BlockSize / 8).ToArray();
+            byte[] iv = key.Reverse().Take(cipher.BlockSize / 8).ToArray();
             if (algorithm == EncryptionAlgorithm.ElmetorTripleDes)
             {
                 cipher.Mode = CipherMode.ECB;

@@ -88,7 +88,10 @@ namespace Tests
             try
             {
                 int on = manager.RegisterPerformanceCounter("Tests", "CNT_ON", "enabled counter", PerformanceCounterType.NumberOfItems);
-                int off = manager.RegisterPerformanceCounter("Tests", "CNT_OFF", "disabled counter", PerformanceCounterType.NumberOfItems);
+                int off = 0;
+                // The flush job enumerates the counters while the application may still register more.
+                foreach (string code in manager.RegisteredCounters.Keys)
+                    off = manager.RegisterPerformanceCounter("Tests", "CNT_OFF", "disabled counter", PerformanceCounterType.NumberOfItems);
                 Assert.Equal(1, Scalar("SELECT COUNT(*) FROM PERF_COUNTER_TYPES WHERE CntCode = 'CNT_ON' AND Subsystem = 'Tests' AND ID = " + on));
                 long app = AppId("PerfCnt");
                 Execute("UPDATE PERF_COUNTER_TYPES SET CntEnabled = 1 WHERE ID = " + on);
@@ -130,6 +133,10 @@ namespace Tests
                 Execute("UPDATE PERF_SRV_APP_CFG SET CollectPerfCntFrq = 1, EnableSavePerfCnt = 1 WHERE AppID = " + app);
                 manager.Start(1);
                 WaitFor(() => Scalar("SELECT MAX(CntValue) FROM PERF_COUNTER_LOG WHERE CounterID = " + id) == 4242);
+
+                SystemCountersDelegates.GetSystemCPU();
+                for (DateTime end = DateTime.Now.AddMilliseconds(500); DateTime.Now < end; ) { }
+                Assert.True(SystemCountersDelegates.GetSystemCPU() > 0);
             }
             finally
             {

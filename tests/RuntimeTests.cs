@@ -121,6 +121,11 @@ namespace Tests
             Assert.False(WaitEvent.WaitAll(both, 10));
             auto.Set();
             Assert.True(WaitEvent.WaitAll(both, 10));
+            ArrayList autoLast = new ArrayList { manual, auto };
+            auto.Set();
+            Assert.True(WaitEvent.WaitAll(autoLast));
+            auto.Set();
+            Assert.True(WaitEvent.WaitAll(autoLast, 0));
             auto.Dispose();
             manual.Dispose();
         }

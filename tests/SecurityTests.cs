@@ -17,12 +17,16 @@ namespace Tests
             Assert.Matches("^[0-9a-f]+$", hex);
             Assert.Equal("tiger", DatabaseSettings.DecryptionKey("simphony", hex));
 
+            Assert.Equal("plain", new DatabaseSettings(DatabaseSourceType.Oracle, "h", "c", "u", "plain", false).mPassword);
+
             string file = Path.Combine(Path.GetTempPath(), "SecurityTests.DbSettings.xml");
-            File.WriteAllText(file, "<dbSettings><db alias=\"default\" dbType=\"oracle\" dataSource=\"127.0.0.1\" catalog=\"c\" uid=\"u\" pwd=\"" + hex + "\" /></dbSettings>");
+            File.WriteAllText(file, "<dbSettings><db alias=\"default\" dbType=\"oracle\"");
             string before = DatabaseSettings.DbSettingsFileName;
             DatabaseSettings.ResetSettingsFile(file, false);
             try
             {
+                Assert.ThrowsAny<System.Xml.XmlException>(() => DatabaseSettings.GetDbSettings("default"));
+                File.WriteAllText(file, "<dbSettings><db alias=\"default\" dbType=\"oracle\" dataSource=\"127.0.0.1\" catalog=\"c\" uid=\"u\" pwd=\"" + hex + "\" /></dbSettings>");
                 Assert.Equal("tiger", DatabaseSettings.GetDbSettings("default").mPassword);
             }
             finally
@@ -90,7 +94,7 @@ namespace Tests
 
             AuthTokenHelper token = new AuthTokenHelper();
             token.SetValue(AuthTokenHelper.TKN_CLIENTID, "12");
-            token.SetValue(AuthTokenHelper.TKN_USERNAME, "manager");
+            token.SetValue(AuthTokenHelper.TKN_USERNAME, "R&D <manager>");
             token.SetValue(AuthTokenHelper.TKN_TIMESTAMP, token.ComputeTimestamp());
             string signature = token.ComputeSignature(1, url);
             Assert.NotEqual("", signature);

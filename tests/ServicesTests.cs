@@ -71,6 +71,17 @@ namespace Tests
                 PlaybackConfigJob.GetConfig(false, 8, out offline, out suspended);
                 Assert.False(offline);
                 Assert.True(suspended);
+                db.ExecuteSql("RENAME TABLE KDS_CONTROLLER TO KDS_AWAY");
+                try
+                {
+                    ((Job)PlaybackConfigJob.gCache).Run();
+                }
+                finally
+                {
+                    db.ExecuteSql("RENAME TABLE KDS_AWAY TO KDS_CONTROLLER");
+                }
+                PlaybackConfigJob.GetConfig(true, 9, out offline, out suspended);
+                Assert.True(offline && suspended);
                 Assert.Equal(0, Scalar(db, "SELECT ForceOffline + PreventOfflineReplay FROM PLAYBACK_CONFIG WHERE ScheduledStartTime IS NULL AND HierStrucID = 200"));
                 Assert.Equal("8", Scalar(db, "SELECT MIN(WorkstationID) FROM PLAYBACK_WS").ToString());
 

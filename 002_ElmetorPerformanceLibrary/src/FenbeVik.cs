@@ -93,7 +93,8 @@ namespace Elmetor.PerformanceLibrary
         /// <summary>
         /// The cache is wrapped read only only if counters already exist here.
         /// CreatePerformanceLibaryManager calls Start before any counter is registered, so on that
-        /// path the cache is still null and later registrations create a plain dictionary.
+        /// path the cache is still null, and each later registration replaces it with a read-only
+        /// copy.
         /// </summary>
         public void Start(int checkConfigIntervalInSec)
         {
@@ -163,12 +164,18 @@ namespace Elmetor.PerformanceLibrary
         }
 
         /// <summary>
-        /// Requires a non-null cache. Add throws on a duplicate code.
+        /// Requires a non-null cache. Add throws on a duplicate code. The jobs read and enumerate
+        /// the cache without a lock, so the counter goes into a copy that then replaces it.
         /// </summary>
         public void AddAvailableCounter(string counterCode, PerformanceCounter cntr)
         {
-            mRegisteredCounters.Add(counterCode, cntr);
-            mRegisteredCountersByID[cntr.mCounterID] = counterCode;
+            lock (mRegisteredCountersByID)
+            {
+                Dictionary<string, PerformanceCounter> counters = new Dictionary<string, PerformanceCounter>(mRegisteredCounters);
+                counters.Add(counterCode, cntr);
+                mRegisteredCounters = new ReadOnlyDictionary<string, PerformanceCounter>(counters);
+                mRegisteredCountersByID[cntr.mCounterID] = counterCode;
+            }
         }
 
         /// <summary>
@@ -176,11 +183,14 @@ namespace Elmetor.PerformanceLibrary
         /// </summary>
         public string GetCounterCodeByID(int id)
         {
-            if (mRegisteredCountersByID.ContainsKey(id))
+            lock (mRegisteredCountersByID)
             {
-                return mRegisteredCountersByID[id];
+                if (mRegisteredCountersByID.ContainsKey(id))
+                {
+                    return mRegisteredCountersByID[id];
+                }
+                else return id.ToString();
             }
-            else return id.ToString();
         }
 
         /// <summary>
@@ -746,7 +756,11 @@ namespace Elmetor.PerformanceLibrary
                 {
                     mSystemCounters = new Dictionary<string, GetSystemCounterValueDelegate>();
                 }
-                mSystemCounters[counterCode] = func;
+                // The flush job enumerates the delegates without a lock, so a copy holding the new
+                // one replaces them.
+                Dictionary<string, GetSystemCounterValueDelegate> systemCounters = new Dictionary<string, GetSystemCounterValueDelegate>(mSystemCounters);
+                systemCounters[counterCode] = func;
+                mSystemCounters = systemCounters;
             }
             return performanceCounterID;
         }

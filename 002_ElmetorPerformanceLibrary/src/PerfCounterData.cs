@@ -17,6 +17,10 @@ namespace Elmetor.PerformanceLibrary
         public const string SYSTEM_COUNTER_SYSTEM_CPU_CODE = "SYS_CPU";
         public const string SYSTEM_COUNTER_SYSTEM_CPU_DESC = "% Processor Time";
 
+        // A rate counter reads 0 on its first sample, so each CPU counter is created once and
+        // sampled on every call; each reading covers the time since the one before.
+        private static System.Diagnostics.PerformanceCounter mProcessCpuCounter;
+        private static System.Diagnostics.PerformanceCounter mSystemCpuCounter;
 
         /// <summary>
         /// Reads the process's Virtual Bytes counter, looked up by the current process name. Any
@@ -27,10 +31,13 @@ namespace Elmetor.PerformanceLibrary
         {
             try
             {
-                System.Diagnostics.PerformanceCounter processMemoryCounter = new System.Diagnostics.PerformanceCounter("Process", "Virtual Bytes", System.Diagnostics.Process.GetCurrentProcess().ProcessName);
-                // Convert.ToInt64 on a float rounds to the nearest whole number, with halves going
-                // to even: 12.5 gives 12 and 13.5 gives 14.
-                return Convert.ToInt64(processMemoryCounter.NextValue());
+                using (System.Diagnostics.Process process = System.Diagnostics.Process.GetCurrentProcess())
+                using (System.Diagnostics.PerformanceCounter processMemoryCounter = new System.Diagnostics.PerformanceCounter("Process", "Virtual Bytes", process.ProcessName))
+                {
+                    // Convert.ToInt64 on a float rounds to the nearest whole number, with halves
+                    // going to even: 12.5 gives 12 and 13.5 gives 14.
+                    return Convert.ToInt64(processMemoryCounter.NextValue());
+                }
             }
             catch (Exception ex)
             {
@@ -46,8 +53,9 @@ namespace Elmetor.PerformanceLibrary
         {
             try
             {
-                System.Diagnostics.PerformanceCounter processCpuCounter = new System.Diagnostics.PerformanceCounter("Process", "% Processor Time", System.Diagnostics.Process.GetCurrentProcess().ProcessName);
-                return Convert.ToInt64(processCpuCounter.NextValue());
+                if (mProcessCpuCounter == null)
+                    mProcessCpuCounter = new System.Diagnostics.PerformanceCounter("Process", "% Processor Time", System.Diagnostics.Process.GetCurrentProcess().ProcessName);
+                return Convert.ToInt64(mProcessCpuCounter.NextValue());
             }
             catch (Exception ex)
             {
@@ -60,8 +68,9 @@ namespace Elmetor.PerformanceLibrary
         {
             try
             {
-                System.Diagnostics.PerformanceCounter systemCpuCounter = new System.Diagnostics.PerformanceCounter("Processor", "% Processor Time", "_Total");
-                return Convert.ToInt64(systemCpuCounter.NextValue());
+                if (mSystemCpuCounter == null)
+                    mSystemCpuCounter = new System.Diagnostics.PerformanceCounter("Processor", "% Processor Time", "_Total");
+                return Convert.ToInt64(mSystemCpuCounter.NextValue());
             }
             catch (Exception ex)
             {

@@ -273,10 +273,12 @@ namespace DbProcs
                 return;
             }
 
-            // The key filter lets only digits through and MaxLength is 9. At most 999999999 fits
-            // in an int, so int.Parse does not overflow on typed input.
+            // The key filter lets only digits through and MaxLength is 9, but pasted text and
+            // other scripts' digits get past it, so text that is not a number is refused here.
+            int nRoleNumber;
             if ((txtRoleNumber.Text.Length == 0) ||
-                 (int.Parse(txtRoleNumber.Text) == 0))
+                 !int.TryParse(txtRoleNumber.Text, out nRoleNumber) ||
+                 (nRoleNumber == 0))
             {
                 Program.PopupError("Invalid Role Number");
                 return;
@@ -311,7 +313,9 @@ namespace DbProcs
                     return; // WE FAILED
                 }
 
-                AddRole(nNewStringID, trans);
+                // AddRole reports and rolls back its own failure, then returns false.
+                if (!AddRole(nNewStringID, trans))
+                    return;
                 // Both log entries use the same transaction, so they are committed or rolled back
                 // together with the role.
                 Program.mainForm.Log(trans, 563, 2, "", "", txtRoleName.Text);
@@ -394,6 +398,7 @@ namespace DbProcs
 			{
                 Program.PopupError("Error adding to string table: " + ex.Message);
                 DialogResult = DialogResult.Abort;
+                nNumber = 0;
             }
 
             return (nNumber);
@@ -439,6 +444,7 @@ namespace DbProcs
                 Program.PopupError("Error creating role: " + ex.Message);
                 trans.Rollback();
                 DialogResult = DialogResult.Abort;
+                return (false);
 			}
 			return (true);
 		}
@@ -461,8 +467,8 @@ namespace DbProcs
             catch (Exception ex)
             {
                 Program.PopupError("Error creating role privilege: " + ex.Message);
-                trans.Rollback();
-                DialogResult = DialogResult.Abort;
+                // AddRole's catch rolls back and ends the dialog, so nothing runs on after it.
+                throw;
             }
         }//END AddPrivileges
 

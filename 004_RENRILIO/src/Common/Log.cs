@@ -24,7 +24,7 @@ namespace RENRILIO.Common
 		/// </summary>
 		static string getLogTime()
 		{
-			return DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss.fff", System.Globalization.DateTimeFormatInfo.InvariantInfo) + "|";
+			return DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.DateTimeFormatInfo.InvariantInfo) + "|";
 		}
 	}
 }

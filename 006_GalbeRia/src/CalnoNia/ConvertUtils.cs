@@ -1070,9 +1070,8 @@ namespace CalnoNia
         /// <returns></returns>
         public static string ReplaceNoCase(string sql, string oldValue, string newValue)
         {
-            // Matching compares culture-sensitive upper-case copies. The search restarts at index
-            // 0 after each replacement, so newValue must not contain oldValue ignoring case and
-            // oldValue must not be empty, or the loop never ends.
+            // Matching compares culture-sensitive upper-case copies. The search goes on after the
+            // inserted text, so newValue may contain oldValue; oldValue must not be empty.
             string sqlUpper = sql.ToUpper();
             oldValue = oldValue.ToUpper();
 
@@ -1085,7 +1084,7 @@ namespace CalnoNia
                     + sql.Substring(foundIndex + oldValueLength);
 
                 sqlUpper = sql.ToUpper();
-                foundIndex = sqlUpper.IndexOf(oldValue);
+                foundIndex = sqlUpper.IndexOf(oldValue, foundIndex + newValue.Length);
             }
 
             return sql;

@@ -430,7 +430,8 @@ namespace CalnoNia
             {
                 lock (this.mRvcLock)
                 {
-                    this.mRvcCache.Add(nHier, rvc);
+                    // Another thread may have stored the same hierarchy meanwhile.
+                    this.mRvcCache[nHier] = rvc;
                 }
             }
         }

@@ -89,7 +89,8 @@ namespace CalnoNia
                 }
                 else
                 {
-                    selectSql = "SELECT SecureDetailID, SecureData FROM SECURE_DETAIL WHERE rownum <= 1 ORDER BY SecureDetailID";
+                    // rownum is applied to the sorted rows of the inner query, not before the sort.
+                    selectSql = "SELECT SecureDetailID, SecureData FROM (SELECT SecureDetailID, SecureData FROM SECURE_DETAIL ORDER BY SecureDetailID) WHERE rownum <= 1";
                 }
                 using (IDataReader reader = dbConn.ExecuteReaderSql(selectSql))
                 {
@@ -104,10 +105,9 @@ namespace CalnoNia
                     }
                 }
 
-                // Appending " DESC" reverses the sort and so fetches the highest id. This works
-                // only while ORDER BY stays the last clause; the trailing ';' is trimmed so DESC
-                // lands inside the statement.
-                selectSql = selectSql.TrimEnd(new char[] { ';' }) + " DESC";
+                // Adding DESC to the sort fetches the highest id; the trailing ';' is trimmed as
+                // before.
+                selectSql = selectSql.TrimEnd(new char[] { ';' }).Replace("ORDER BY SecureDetailID", "ORDER BY SecureDetailID DESC");
                 using (IDataReader reader = dbConn.ExecuteReaderSql(selectSql))
                 {
                     if (reader.Read())

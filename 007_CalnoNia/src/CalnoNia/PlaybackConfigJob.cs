@@ -568,8 +568,7 @@ namespace CalnoNia
                 LogException(ex, "Reading Client Hierarchy Information");
             }
 
-            // Null is returned on any failure. The caller stores whatever comes back as the new
-            // client map.
+            // Null is returned on any failure. The caller then keeps its previous client map.
             return null;
         }
 
@@ -669,7 +668,8 @@ namespace CalnoNia
                 // The new collections replace the old references outright, so readers never see a
                 // partly built map.
                 this.mPropertyConfigs = propCfg;
-                this.mClientIdToPropHierStruc = clientHierInfo;
+                if (clientHierInfo != null)
+                    this.mClientIdToPropHierStruc = clientHierInfo;
             }
             catch (Exception ex)
             {

@@ -36,6 +36,12 @@ namespace KeyManager
         /// <returns>True - it's ok to proceed. False - it's not ok to proceed.</returns>
         public bool IsOkToProceed()
         {
+            // An older database has no rotation status table; it is ok to proceed there.
+            if (!KeyManagerDatabaseUtils.IsTableExist("KEY_ROTATION_STATUS", this.mDbSettingsTransaction))
+            {
+                return true;
+            }
+
             using (DatabaseConnection dbConn = new DatabaseConnection(this.mDbSettingsTransaction))
             {
                 string sql = "SELECT KeyRotationStatusID, RotationStatus FROM KEY_ROTATION_STATUS ORDER BY KeyRotationStatusID";
@@ -220,9 +226,9 @@ namespace KeyManager
                             // whichever connections got opened.
                             dbConnSrc = new DatabaseConnection(dbSetting);
                         }
-                        catch
+                        catch (Exception ex)
                         {
-                            throw new Exception(string.Format("Can not create Connection to Database: {0}", dbSetting.mDBCatalog));
+                            throw new Exception(string.Format("Can not create Connection to Database: {0}", dbSetting.mDBCatalog), ex);
                         }
                         if ((dbConnSrc == null) || (dbConnDst == null))
                         {
@@ -427,14 +433,15 @@ namespace KeyManager
                 }
                 else
                 {
-                    sql = "SELECT SecureData FROM SECURE_DETAIL WHERE rownum <= 1 ORDER BY SecureDetailID";
+                    // rownum is applied to the sorted rows of the inner query, not before the sort.
+                    sql = "SELECT SecureData FROM (SELECT SecureData, SecureDetailID FROM SECURE_DETAIL ORDER BY SecureDetailID) WHERE rownum <= 1";
                 }
 
                 bOk = TestDecryptEncrypt(dbConn, sql, curPassphrase, curPassphraseLen);
                 if (bOk)
                 {
                     // test EKID
-                    sql = sql.TrimEnd(new char[1] { ';' }) + " DESC";
+                    sql = sql.TrimEnd(new char[1] { ';' }).Replace("ORDER BY SecureDetailID", "ORDER BY SecureDetailID DESC");
                     bOk = TestDecryptEncrypt(dbConn, sql, curPassphrase, curPassphraseLen);
                 }
             }

@@ -89,14 +89,16 @@ namespace KeyManager
                 return false;
             }
 
-            RENRILIO.Data.Sql.DatabaseConnection dbCon = new RENRILIO.Data.Sql.DatabaseConnection(dbSetting);
-            if (dbSetting.mDatabaseType == DatabaseSourceType.SqlServer)
+            using (RENRILIO.Data.Sql.DatabaseConnection dbCon = new RENRILIO.Data.Sql.DatabaseConnection(dbSetting))
             {
-                return MSSQLKeyDbUtils.IsTableExist(tableName, dbCon);
-            }
-            else if (dbSetting.mDatabaseType == DatabaseSourceType.Oracle)
-            {
-                return OracleKeyDbUtils.IsTableExist(tableName, dbCon);
+                if (dbSetting.mDatabaseType == DatabaseSourceType.SqlServer)
+                {
+                    return MSSQLKeyDbUtils.IsTableExist(tableName, dbCon);
+                }
+                else if (dbSetting.mDatabaseType == DatabaseSourceType.Oracle)
+                {
+                    return OracleKeyDbUtils.IsTableExist(tableName, dbCon);
+                }
             }
 
             // Database types other than SQL Server and Oracle report false rather than raising an

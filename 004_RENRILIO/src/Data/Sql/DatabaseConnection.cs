@@ -176,7 +176,8 @@ namespace RENRILIO.Data.Sql
 		/// </summary>
 		protected virtual void Cleanup() 
 		{
-            Connection.Close();
+            if (Connection != null)
+                Connection.Close();
 		}
 		#endregion
 

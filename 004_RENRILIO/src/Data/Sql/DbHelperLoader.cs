@@ -86,7 +86,8 @@ namespace RENRILIO.Data.Sql
 			{
 				foreach (string sDir in DllPathList) 
 				{
-					string sFile = System.IO.Path.Combine(sDir, dllName);
+					// Relative directories are under the application base, not the current one.
+					string sFile = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, sDir, dllName);
 					if (File.Exists(sFile)) 
 					{
 

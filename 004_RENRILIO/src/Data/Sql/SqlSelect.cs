@@ -20,8 +20,8 @@ namespace RENRILIO.Data.Sql
 		private bool m_closeDb;
 
 		/// <summary>
-		/// Owns the connection it creates from settings, so Execute closes it; a connection passed
-		/// in is left open for the caller.
+		/// Owns the connection it creates from settings, so the reader Execute returns closes it;
+		/// a connection passed in is left open for the caller.
 		/// </summary>
 		public SqlSelect( DatabaseSettings dbSettings )
 		{
@@ -91,10 +91,11 @@ namespace RENRILIO.Data.Sql
 		public IDataReader Execute()
 		{
 			DatabaseSourceType source = m_db.DataBaseSource;
-			IDataReader dcro;
+			IDataReader dcro = null;
 			try
 			{
-				dcro = m_db.ExecuteReaderCmd( m_cmd );
+				// An owned connection stays open for the reader and closes when it is closed.
+				dcro = m_closeDb ? m_cmd.ExecuteReader( CommandBehavior.CloseConnection ) : m_db.ExecuteReaderCmd( m_cmd );
 			}
 			catch (Exception ex) 
 			{
@@ -103,7 +104,7 @@ namespace RENRILIO.Data.Sql
 			}
 			finally
 			{
-				if( m_closeDb )
+				if( m_closeDb && dcro == null )
 				{
 					m_db.Close();
 				}

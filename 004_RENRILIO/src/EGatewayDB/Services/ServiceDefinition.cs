@@ -13,7 +13,7 @@ namespace EGatewayDB.Services
 			string fullUrl = "";
 
 			// Build Protocol part
-			if( Protocol.Length > 0 )
+			if( !string.IsNullOrEmpty( Protocol ) )
 			{
 				fullUrl += Protocol; // "http";
 			}
@@ -39,7 +39,7 @@ namespace EGatewayDB.Services
 
 			// Build URL path
 			fullUrl += "/";
-			if( URL.Length > 0 )
+			if( !string.IsNullOrEmpty( URL ) )
 			{
 				fullUrl += URL;
 			}

@@ -107,12 +107,13 @@ namespace GalbeRia.EGateway
 		/// <param name="defaultValues">Default key value pairs.</param>
 		public void InitWithDefaults ( string[,] defaultValues )
 		{
-			// Each default overwrites any value already read from the file for that key. Nothing
+			// A default fills only a key that the file did not give, so saved values stay. Nothing
 			// is written to disk here.
 			m_defaultValues = defaultValues;
 			for ( int numToLoad = 0; numToLoad < m_defaultValues.GetLength( 0 ); numToLoad++ )
 			{
-				m_hashList[m_defaultValues[numToLoad,0]] = m_defaultValues[numToLoad,1];
+				if ( !m_hashList.ContainsKey( m_defaultValues[numToLoad,0] ) )
+					m_hashList[m_defaultValues[numToLoad,0]] = m_defaultValues[numToLoad,1];
 			}
 		}
 

@@ -114,12 +114,13 @@ namespace GalbeRia.EGateway
         {
             StringWriter sw = new StringWriter();
             // Produces a root element carrying Version and one child per field, e.g. ClientId "12"
-            // gives a child line with ClientId Value="12". FromString reads this shape back.
+            // gives a child line with ClientId Value="12". Values are escaped, so quotes, ampersands
+            // and angle brackets read back as they were. FromString reads this shape back.
             sw.WriteLine("<SI-Security Version=\"{0}\" >", Version);
             IDictionaryEnumerator i = mHash.GetEnumerator();
             while (i.MoveNext() == true)
             {
-                sw.WriteLine("\t\t<{0} Value=\"{1}\" />", i.Key.ToString(), i.Value);
+                sw.WriteLine("\t\t<{0} Value=\"{1}\" />", i.Key.ToString(), System.Security.SecurityElement.Escape(i.Value as string));
             }
             sw.WriteLine("</SI-Security>");
             return sw.GetStringBuilder().ToString();

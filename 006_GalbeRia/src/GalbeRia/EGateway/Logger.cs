@@ -1049,6 +1049,10 @@ namespace GalbeRia.EGateway
 			{
 				lock (typeof(Logger))
 				{
+					// The shared writer holds the active file open, so it is closed before the
+					// delete; the next write opens a new file.
+					if (m_LogFileWriter != null) m_LogFileWriter.Close();
+					m_LogFileWriter = null;
 					File.Delete(m_ActiveLogFileName);
 					// The pattern matches every numbered archive. Deleting the sequence file
 					// restarts numbering at 1 at the next rotation.

@@ -202,6 +202,11 @@ namespace GalbeRia.EGateway {
             if (bData != null) {
                 if (s.Read(bData, 0, bData.Length) == bData.Length)
                     str = (new  UnicodeEncoding()).GetString(bData, 0, bData.Length);
+                else
+                    throw new MemoryStreamSerializer.DeserializerException(
+                        MemoryStreamSerializer.SerializerBaseException.ESerExceptionDataType.EDT_STRING,
+                        (int)s.Position
+                        );
             }
         }
 

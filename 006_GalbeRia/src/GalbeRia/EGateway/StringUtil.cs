@@ -138,9 +138,9 @@ namespace GalbeRia.EGateway
         {
             string newstr = String.Copy(filenamePath);
 
-            // The extension is cut at the first dot before the directory is stripped, so
-            // "dir\name.tar.gz" becomes "dir\name" and then "name".
-            int i = newstr.IndexOf(".");
+            // The extension is cut at the first dot after the last backslash, so
+            // "dir.old\name.tar.gz" becomes "dir.old\name" and then "name".
+            int i = newstr.IndexOf(".", newstr.LastIndexOf('\\') + 1);
 
             if (-1 != i)
             {
@@ -252,16 +252,10 @@ namespace GalbeRia.EGateway
         /// <returns></returns>
         public static int GetLastError()
         {
-            // P/Invoke binds a DLL only on the first call to its import, so the library for the
-            // other platform never has to be present.
-            if (Environment.OSVersion.Platform == PlatformID.WinCE)
-            {
-                return GetLastError_CE();
-            }
-            else
-            {
-                return GetLastError_Win32();
-            }
+            // The runtime's own calls overwrite the thread's error value, so GetLastError is not
+            // imported for this; the value the runtime saved after the last import declared with
+            // SetLastError is returned, on Win32 and Windows CE alike.
+            return Marshal.GetLastWin32Error();
         }
 
         /// <summary>

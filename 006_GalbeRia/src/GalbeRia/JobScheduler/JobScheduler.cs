@@ -172,6 +172,7 @@ namespace GalbeRia.JobScheduler
                     {
                         jq.mTimer.Dispose();
                         jq.mTimer = null;
+                        res = true;
                     }
                 }
             }

@@ -41,11 +41,11 @@ namespace GalbeRia.Utilities
             {
             }
             // Allows for one wrap of the 32-bit millisecond counter, which happens about every
-            // 49.7 days. Example: start 4294967000 and stop 100 give 295 + 100 = 395.
+            // 49.7 days. Example: start 4294967000 and stop 100 give 296 + 100 = 396.
             if (mStartTime <= nStopTime)
                 return (nStopTime - mStartTime);
             else
-                return (((uint.MaxValue) - mStartTime) + nStopTime);
+                return (((uint.MaxValue) - mStartTime) + nStopTime + 1);
         }
 
 

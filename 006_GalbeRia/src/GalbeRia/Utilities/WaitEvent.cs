@@ -108,8 +108,7 @@ namespace GalbeRia.Utilities
         {
             // Events are waited on one at a time in list order, not all at once, so an auto-reset
             // event is cleared as soon as its own wait succeeds. The result is true only if every
-            // wait succeeds and the last event is still signalled at a zero-timeout check. The
-            // list must hold at least one WaitEvent, since the last handle is indexed.
+            // wait succeeds.
             int i = 0;
             IntPtr[] handleArray = new IntPtr[waitEvents.Count];
 
@@ -126,8 +125,7 @@ namespace GalbeRia.Utilities
                     if (WaitForSingleObject(p[i], INFINITE) != 0)
                         break;
                 }
-                return ((i == handleArray.Length) &&
-                    (WaitForSingleObject(handleArray[handleArray.Length - 1], 0) == 0));
+                return (i == handleArray.Length);
             }
         }
 
@@ -150,19 +148,17 @@ namespace GalbeRia.Utilities
             {
                 // The timeout is one budget for the whole list, and each wait gets what is left.
                 // Example: timeoutMs 1000 and a first wait of 300 ms leave 700 for the next. When
-                // nothing is left the loop stops and false is returned.
+                // nothing is left the remaining events are only polled, so a zero timeout checks
+                // them all; INFINITE waits on each without limit.
                 MTimer mt = new MTimer();
                 int tm = 0;
                 for (i = 0; i < handleArray.Length; i++)
                 {
-                    tm = timeoutMs - (int)mt.Stop();
-                    if (tm <= 0)
-                        break;
+                    tm = (timeoutMs == INFINITE) ? INFINITE : Math.Max(timeoutMs - (int)mt.Stop(), 0);
                     if (WaitForSingleObject(p[i], tm) != 0)
                         break;
                 }
-                return ((i == handleArray.Length) &&
-                    (WaitForSingleObject(handleArray[handleArray.Length - 1], 0) == 0));
+                return (i == handleArray.Length);
             }
         }
         //////////////////////////////////////////////////////

@@ -322,8 +322,9 @@ namespace GalbeRia.EGateway
                 // Create an XML serializer
                 var xmlSerializer = new XmlSerializer(type);
 
-                // Use an xml writer to control the format of the xml data in the memory stream
-                var xmlWriter = new XmlTextWriter(stream, Encoding.UTF8);
+                // Use an xml writer to control the format of the xml data in the memory stream;
+                // without a byte order mark, the string starts with the XML itself
+                var xmlWriter = new XmlTextWriter(stream, new UTF8Encoding(false));
 
                 // Serialize the input object into the memory stream
                 xmlSerializer.Serialize(xmlWriter, obj);

@@ -100,8 +100,8 @@ namespace SimphonyUtilities.Settings
         private static Boolean mSearchForDbSettingsFile = true;
 
         /// <summary>
-        /// Static: the decryptPwd constructor overwrites it for every later instance and every
-        /// DecryptionKey call.
+        /// Static: it decides for every DecryptionKey call. The decryptPwd constructor sets it only
+        /// while its own password is read.
         /// </summary>
         public static bool mDecryptPassword = true;
 
@@ -372,8 +372,8 @@ namespace SimphonyUtilities.Settings
         }
 
         /// <summary>
-        /// Lookup ignores case. The first call reads the whole file, and the table is kept even if
-        /// that read failed, until ResetSettingsFile.
+        /// Lookup ignores case. The first call reads the whole file, and the table is kept until
+        /// ResetSettingsFile; a read that fails keeps nothing and is rethrown.
         /// </summary>
         public static DatabaseSettings GetDbSettingsWODflt(string dbAlias)
         {
@@ -408,9 +408,8 @@ namespace SimphonyUtilities.Settings
                                 if( ! mDbSettingsTable.ContainsKey( alias ) )
                                 {
                                     // Missing attributes arrive as null and unparsable numbers
-                                    // fall back to defaults in Init. A missing dbType throws
-                                    // inside GetDbType, which ends reading with the entries loaded
-                                    // so far.
+                                    // fall back to defaults in Init. A missing dbType gives
+                                    // Unknown.
                                     DatabaseSettings dbSettings = new DatabaseSettings(
                                         reader.GetAttribute(DB_TYPE), 
                                         reader.GetAttribute(DB_SERVER), 
@@ -431,9 +430,11 @@ namespace SimphonyUtilities.Settings
                 }
                 catch ( Exception e )
                 {
-                    // Errors reach only the console; callers then get null for aliases that were
-                    // not loaded.
+                    // The partial table is dropped so that the next lookup reads the file again,
+                    // and the caller gets the read error rather than a missing alias.
                     System.Console.WriteLine( e.Message );
+                    mDbSettingsTable = null;
+                    throw;
                 }
                 finally
                 {
@@ -515,8 +516,8 @@ namespace SimphonyUtilities.Settings
         }
 
         /// <summary>
-        /// mDecryptPassword is set before Init, so it decides whether this password is decrypted
-        /// and stays in force for later instances.
+        /// mDecryptPassword is set for Init, so it decides whether this password is decrypted, and
+        /// is put back afterwards so later instances are not affected.
         /// </summary>
         public DatabaseSettings( DatabaseSourceType dbType,
                                  string dbServer, 
@@ -525,8 +526,10 @@ namespace SimphonyUtilities.Settings
                                  string password,
                                  bool decryptPwd)
         {
+            bool decryptBefore = mDecryptPassword;
             mDecryptPassword = decryptPwd;
             Init( dbType, dbServer, dbCatalog, username, password, null, CONNECTION_TIMEOUT, DEFAULT_MAX_POOL_SIZE, DEFAULT_MIN_POOL_SIZE );
+            mDecryptPassword = decryptBefore;
         }
 
 
@@ -654,13 +657,13 @@ namespace SimphonyUtilities.Settings
         }
 
         /// <summary>
-        /// Case-insensitive; a null string throws NullReferenceException.
+        /// Case-insensitive; a null string gives Unknown.
         /// </summary>
         private DatabaseSourceType GetDbType( string dbTypeString )
         {
             DatabaseSourceType ret;
 
-            switch ( dbTypeString.ToLower() )
+            switch ( ( dbTypeString ?? "" ).ToLower() )
             {
                 case "sqlserver":
                     ret = DatabaseSourceType.SqlServer;

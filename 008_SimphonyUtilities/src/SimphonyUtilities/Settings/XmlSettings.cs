@@ -47,9 +47,8 @@ namespace SimphonyUtilities.Settings
             xmlDocument.XmlResolver = null;
             xmlDocument.LoadXml( text );
 
-            // This relies on the header being cut above; otherwise FirstChild would be the
-            // declaration rather than the root element.
-            XmlNode xmlNode = xmlDocument.FirstChild;
+            // The root element, whatever comments or document type come before it.
+            XmlNode xmlNode = xmlDocument.DocumentElement;
 
             string name2;
             string value;

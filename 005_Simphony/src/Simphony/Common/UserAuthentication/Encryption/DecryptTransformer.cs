@@ -30,7 +30,7 @@ namespace Simphony.Common.UserAuthentication.Encryption
 					DES desCSP = new DESCryptoServiceProvider();
 					desCSP.Mode = CipherMode.CBC;
 					desCSP.Key = bytesKey;
-					desCSP.IV = bytesKey; 
+					desCSP.IV = initVec;
 					return desCSP.CreateDecryptor();
 				
 				case EncryptionAlgorithm.ElmetorTripleDes :
@@ -42,19 +42,19 @@ namespace Simphony.Common.UserAuthentication.Encryption
 				case EncryptionAlgorithm.TripleDes :
 					TripleDES tdesCSP = new TripleDESCryptoServiceProvider();
 					tdesCSP.Mode = CipherMode.CBC;
-					return tdesCSP.CreateDecryptor(bytesKey, bytesKey);
+					return tdesCSP.CreateDecryptor(bytesKey, initVec);
 
 				case EncryptionAlgorithm.Rc2 :
 					RC2 rc2CSP = new RC2CryptoServiceProvider();
 					rc2CSP.Mode = CipherMode.CBC;
 
-					return rc2CSP.CreateDecryptor(bytesKey, bytesKey);
+					return rc2CSP.CreateDecryptor(bytesKey, initVec);
 
 				case EncryptionAlgorithm.Rijndael :
 					Rijndael rijCSP = new RijndaelManaged();
 					rijCSP.Mode = CipherMode.CBC;
 
-					return rijCSP.CreateDecryptor(bytesKey, bytesKey);
+					return rijCSP.CreateDecryptor(bytesKey, initVec);
 				
 				default:
 					throw new CryptographicException("Algorithm ID '" + algorithmID + "' not supported.");
