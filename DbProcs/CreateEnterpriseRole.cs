@@ -3,6 +3,7 @@ using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
 
+using RENRILIO.Data;
 using RENRILIO.Data.Sql;
 
 namespace DbProcs
@@ -202,15 +203,15 @@ namespace DbProcs
         
         private void lnkSelectEmployee_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
         {
-            SelectEmployee  myForn = new SelectEmployee(m_conn, m_nLang);
-            DialogResult result = myForn.ShowDialog();
+            SelectEmployee  dlg = new SelectEmployee(m_conn, m_nLang);
+            DialogResult result = dlg.ShowDialog();
 
             if (result == DialogResult.OK)
             {
-                m_nEmplHSID = myForn.HSID;
-                m_nEmployeeId = myForn.EmployeeId;
-                m_strLast = myForn.Last;
-                m_strFirst = myForn.First;
+                m_nEmplHSID = dlg.HSID;
+                m_nEmployeeId = dlg.EmployeeId;
+                m_strLast = dlg.Last;
+                m_strFirst = dlg.First;
 
                 txtEmployeeName.Text = m_strLast;
                 if (m_strFirst.Length > 0)
@@ -219,7 +220,7 @@ namespace DbProcs
                 }
 
              }
-            myForn.Close(); myForn.Dispose();
+            dlg.Close(); dlg.Dispose();
             // The picker's values were copied above, so the suggestions are filled in only after
             // it is closed and disposed.
             if (result == DialogResult.OK)
@@ -240,9 +241,9 @@ namespace DbProcs
                     while (rdr.Read() == true)
                     {
                         cnt = cnt + 1;
-                        Int64 ller = m_conn.GetInt32(rdr, 0);
+                        Int64 nObjectNumber = m_conn.GetInt32(rdr, 0);
 
-                        if (cnt != ller)
+                        if (cnt != nObjectNumber)
                         {
                             bGapFound = true;
                             break;
@@ -318,8 +319,8 @@ namespace DbProcs
                     return;
                 // Both log entries use the same transaction, so they are committed or rolled back
                 // together with the role.
-                Program.mainForm.Log(trans, 563, 2, "", "", txtRoleName.Text);
-                Program.mainForm.Log(trans, 44, 1, "EmployeeEntRoles.EnterpriseRoles", "(Added)", "Role " + txtRoleNumber.Text);
+                Program.mainForm.Log(trans, (int)Constants.DatabaseFiles.ENT_ROLE, (int)Constants.AuditTrailOperation.Add, "", "", txtRoleName.Text);
+                Program.mainForm.Log(trans, (int)Constants.DatabaseFiles.EMPL_DEF, (int)Constants.AuditTrailOperation.Edit, "EmployeeEntRoles.EnterpriseRoles", "(Added)", "Role " + txtRoleNumber.Text);
 
                 trans.Commit();
             }
@@ -338,12 +339,12 @@ namespace DbProcs
 
             try
             {
-                SqlSelect selCurLocation = new SqlSelect(m_conn);
-                selCurLocation.CommandText = "SELECT Count(RoleId) "
+                SqlSelect select = new SqlSelect(m_conn);
+                select.CommandText = "SELECT Count(RoleId) "
                                                 + " FROM ROLE "
                                                 + " WHERE HierStrucId = " + m_nRoot.ToString() + " AND "
                                                       + "ObjectNumber =  " + int.Parse(txtRoleNumber.Text).ToString();
-                rdr = selCurLocation.Execute();
+                rdr = select.Execute();
 
                 if (rdr.Read() == true)
                 {
@@ -413,17 +414,17 @@ namespace DbProcs
 					ins.Add("HierStrucID", m_nRoot);
 					ins.AddZ("ObjectNumber", System.Convert.ToUInt64(txtRoleNumber.Text));
 					ins.Add("NameID", nStringId);
-					ins.Add("RoleType", 1);
+					ins.Add("RoleType", (int)Constants.RoleType.Enterprise);
 					
 					// The new RoleID keys the privilege, visibility and employee rows that follow.
 					long nRole = ins.Run();
 
                     //Add to role Privileges
-                    AddPrivileges( m_conn,trans, nRole, 1, 1);//Who can view  View
-                    AddPrivileges( m_conn,trans, nRole, 1, 2);//Who can View
-                    AddPrivileges( m_conn,trans, nRole, 1, 3);//Who can add
-                    AddPrivileges( m_conn,trans, nRole, 1, 4);//Who can edit
-                    AddPrivileges( m_conn,trans, nRole, 3001, 5);//Application E&E   
+                    AddPrivileges( m_conn,trans, nRole, (int)Constants.ObjectAccessType.AllEnterpriseFiles, 1);//Who can view  View
+                    AddPrivileges( m_conn,trans, nRole, (int)Constants.ObjectAccessType.AllEnterpriseFiles, 2);//Who can View
+                    AddPrivileges( m_conn,trans, nRole, (int)Constants.ObjectAccessType.AllEnterpriseFiles, 3);//Who can add
+                    AddPrivileges( m_conn,trans, nRole, (int)Constants.ObjectAccessType.AllEnterpriseFiles, 4);//Who can edit
+                    AddPrivileges( m_conn,trans, nRole, (int)Constants.ObjectAccessType.AllEnterpriseActions, 5);//Application E&E   
 
 					// Add record to ROLE_VISIBILITY table
 					ins = new SqlInsert("ROLE_VISIBILITY", m_conn, trans);
@@ -459,7 +460,7 @@ namespace DbProcs
                 ins.Add("RoleID", nRole);
                 // Every row uses PrivilegeType 2. Only the privilege number and access level
                 // change from call to call.
-                ins.Add("PrivilegeType", 2);
+                ins.Add("PrivilegeType", (int)Constants.PrivilegeType.ObjectAccessPrivilege);
                 ins.Add("PrivilegeNumber", nPrivNum);
                 ins.Add("PrivilegeAccess", nPrivAccess);
                 ins.Run();
