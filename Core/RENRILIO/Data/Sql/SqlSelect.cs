@@ -91,11 +91,11 @@ namespace RENRILIO.Data.Sql
 		public IDataReader Execute()
 		{
 			DatabaseSourceType source = m_db.DataBaseSource;
-			IDataReader dcro = null;
+			IDataReader reader = null;
 			try
 			{
 				// An owned connection stays open for the reader and closes when it is closed.
-				dcro = m_closeDb ? m_cmd.ExecuteReader( CommandBehavior.CloseConnection ) : m_db.ExecuteReaderCmd( m_cmd );
+				reader = m_closeDb ? m_cmd.ExecuteReader( CommandBehavior.CloseConnection ) : m_db.ExecuteReaderCmd( m_cmd );
 			}
 			catch (Exception ex) 
 			{
@@ -104,12 +104,12 @@ namespace RENRILIO.Data.Sql
 			}
 			finally
 			{
-				if( m_closeDb && dcro == null )
+				if( m_closeDb && reader == null )
 				{
 					m_db.Close();
 				}
 			}
-			return dcro;
+			return reader;
 		}
 		public bool BindByName
 		{
