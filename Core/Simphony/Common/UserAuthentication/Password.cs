@@ -102,22 +102,22 @@ namespace Simphony.Common.UserAuthentication
 
 			Encryptor encryptor = new Encryptor(EncryptionAlgorithm.Sha1);
 			String encryptedStr = encryptor.Encrypt(Password, "abcdefgh");
-			string neww = encryptedStr.TrimEnd(' ');
-			string last = null;
+			string newPassword = encryptedStr.TrimEnd(' ');
+			string newLegacyPassword = null;
   
 			//Test to see if new password same as one of old passwords
 			if (par.ReuseCount > 0) 
 			{
 				foreach (PasswordCore pwc in PasswordList)
 				{
-					if (pwc.mAlg == EncryptionAlgorithm.RMCLegacyDes && last == null)
+					if (pwc.mAlg == EncryptionAlgorithm.RMCLegacyDes && newLegacyPassword == null)
 					{
 						//need to encrypt the string using DES to compare to old passwords
 						encryptor = new Encryptor(EncryptionAlgorithm.RMCLegacyDes);
 						encryptedStr = encryptor.Encrypt(Password, "abcdefgh");
-						last = encryptedStr.TrimEnd(' ');
+						newLegacyPassword = encryptedStr.TrimEnd(' ');
 					}
-					string check = (pwc.mAlg == EncryptionAlgorithm.Sha1) ? neww : last;
+					string check = (pwc.mAlg == EncryptionAlgorithm.Sha1) ? newPassword : newLegacyPassword;
 
 					if (check == pwc.mPassword.TrimEnd(' '))
 					{					
@@ -141,12 +141,12 @@ namespace Simphony.Common.UserAuthentication
 			//Can we insert new record after pushing old back?
 			if (PasswordList.Count < par.ReuseCount || PasswordList.Count == 0)
 			{
-				InsertNewPassword(neww);
+				InsertNewPassword(newPassword);
 			}
 			else
 			{
 				//Re-use oldest record
-				string	currentString = neww;
+				string	currentString = newPassword;
 				EncryptionAlgorithm currentAlg = EncryptionAlgorithm.Sha1;
 				String	temp = String.Empty;
 				foreach (PasswordCore core in PasswordList)
@@ -186,12 +186,12 @@ namespace Simphony.Common.UserAuthentication
 		{
 			Encryptor encryptor = new Encryptor(EncryptionAlgorithm.Sha1);
 			String encryptedStr = encryptor.Encrypt(Password, "abcdefgh");
-			string neww = encryptedStr.TrimEnd(' ');
+			string newPassword = encryptedStr.TrimEnd(' ');
 
 			PasswordList.Clear();
 			PasswordCore core = new PasswordCore();
 			core.mPasswordIndex = 1;
-			core.mPassword = neww;
+			core.mPassword = newPassword;
 			core.mAlg = EncryptionAlgorithm.Sha1;
 			core.mIsVisible = true;
 			core.mIsDeleted = false;
