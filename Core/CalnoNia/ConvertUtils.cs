@@ -188,14 +188,14 @@ namespace CalnoNia
             {
                 if (bitString[i] != '0')
                 {
-                    int byteIndex = (int)(i / 8);
+                    int byteIndex = i / 8;
 
                     if (byteIndex >= result.Length)
                     {
                         break;
                     }
 
-                    byte temp = (byte)((int)(0x80) >> (i % 8));
+                    byte temp = (byte)(0x80 >> (i % 8));
                     result[byteIndex] |= temp;
                 }
             }
@@ -454,7 +454,7 @@ namespace CalnoNia
             // Widened to 64 bits first so that multiplying by TICKS_PER_SECOND cannot overflow an
             // int. Example: 0 becomes 11644473600 seconds, which is 116444736000000000 ticks. The
             // result has Kind Utc.
-            Int64 int64Value = (Int64)time_t;
+            Int64 int64Value = time_t;
 
             // convert time base
             int64Value = int64Value + BASE_CORRECTION_SECONDS;
@@ -478,7 +478,7 @@ namespace CalnoNia
         {
             // Example: 12345 with 2 places gives 123.45. A decPlaces outside 0 to 9 makes
             // GetPower10 return 0, and the division then throws DivideByZeroException.
-            number = (decimal)amt4;
+            number = amt4;
             number = number / GetPower10(decPlaces);
         }
 

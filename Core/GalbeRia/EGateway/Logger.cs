@@ -1112,7 +1112,7 @@ namespace GalbeRia.EGateway
 					// and ML header columns).
 					sb.Append(String.Format("{0,2:D},", (int)zone.m_LogLevel));
 					sb.Append(String.Format("{0,2:D},", (int)level));
-					sb.Append(String.Format("{0,-12},", (object)zone.m_ZoneName));
+					sb.Append(String.Format("{0,-12},", zone.m_ZoneName));
 					sb.Append(String.Format("{0,9:D},", Thread.CurrentThread.GetHashCode()));
 					// The stack pointer column is added only on WinCE with LogStackPointer set.
 					// The header uses the same condition, so the columns line up.
@@ -1384,7 +1384,7 @@ namespace GalbeRia.EGateway
 					// archive 5 is deleted and archives 6 to 15 remain. With seqNum 3, the result
 					// is 65529, a file that normally does not exist, and File.Delete does nothing
 					// for a missing file.
-					deleteSeqNum = (ushort)(deleteSeqNum - (ushort)m_NumLogFiles);
+					deleteSeqNum = (ushort)(deleteSeqNum - m_NumLogFiles);
 					deleteFileName = GetLogFileName(deleteSeqNum);
 					File.Delete(deleteFileName);
 				}

@@ -153,7 +153,7 @@ namespace GalbeRia.EGateway {
 
         // bool
         public static void Serialize(Stream s, bool bo) {
-            byte b = (bool)bo?(byte)1:(byte)0;
+            byte b = bo?(byte)1:(byte)0;
             Serialize(s, b);
         }
 
@@ -403,7 +403,7 @@ namespace GalbeRia.EGateway {
 
         public static void Deserialize(Stream s, out long i) {
             byte[] bData = new Byte[8];
-            i = (long)0;
+            i = 0;
             try {
                 if (s.Read(bData, 0, bData.Length) == bData.Length) {
                     i = (long)bData[0];
@@ -462,7 +462,7 @@ namespace GalbeRia.EGateway {
 
         public static void Deserialize(Stream s, out ulong i) {
             byte[] bData = new Byte[8];
-            i = (ulong)0;
+            i = 0;
             try {
                 if (s.Read(bData, 0, bData.Length) == bData.Length) {
                     i = (UInt64)bData[0];

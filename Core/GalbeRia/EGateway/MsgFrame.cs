@@ -84,7 +84,7 @@ namespace GalbeRia.EGateway {
                 SerializeInternal(msEncrypteeSource);
 
                 UInt32 dwEncrypteeSourceLen = (UInt32)msEncrypteeSource.Position;
-                UInt32 dwEncrypteeDestLen = (UInt32)((dwEncrypteeSourceLen + 200)>1024?(dwEncrypteeSourceLen + 200):1024);
+                UInt32 dwEncrypteeDestLen = (dwEncrypteeSourceLen + 200)>1024?(dwEncrypteeSourceLen + 200):1024;
 
                 // do encryption
                 byte[] btDest= new byte[dwEncrypteeDestLen];

@@ -60,7 +60,7 @@ namespace GalbeRia.EGateway
                 return s;
             }
 
-            return s.Substring(0, (int)length);
+            return s.Substring(0, length);
         }
 
         static public string BlankIfNull(string s)

@@ -486,10 +486,6 @@ namespace GalbeRia.JobScheduler
             }
             catch (Exception)
             {
-                if (j != null)
-                {
-                    Job tmpJob = j.mJob;
-                }
             }
         }
     }
