@@ -169,7 +169,7 @@ namespace RENRILIO.Data
 			int ord = Reader.GetOrdinal(columnName);
 			if (Reader.IsDBNull(ord)) 
 			{
-				return (decimal)0;
+				return 0;
 			}
 			return Reader.GetDecimal( ord );
 		}

@@ -27,7 +27,7 @@ namespace RENRILIO.Data.Sql
             {
                 // Read from the registry on every access, so a change applies to the next
                 // statement. Any positive DWORD turns logging on.
-                return (bool)RegistryUtils.GetRENRILIOBoolValue("SqlLogging", false);
+                return RegistryUtils.GetRENRILIOBoolValue("SqlLogging", false);
             }
         }
 
@@ -713,7 +713,7 @@ namespace RENRILIO.Data.Sql
         public short GetInt16(IDataReader rs, int colIndex)
         {
             if (rs.IsDBNull(colIndex))
-                return (short)0;
+                return 0;
 
             return DbHelper.GetInt16(rs, colIndex);				
         }
@@ -737,7 +737,7 @@ namespace RENRILIO.Data.Sql
         public decimal GetDecimal(IDataReader rs, int colIndex)
         {
             if (rs.IsDBNull(colIndex))
-                return (decimal)0;
+                return 0;
 
             return rs.GetDecimal(colIndex);
         }
