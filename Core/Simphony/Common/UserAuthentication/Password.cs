@@ -249,7 +249,7 @@ namespace Simphony.Common.UserAuthentication
 
 				int pos = 0;
 
-				userId = (long)db.GetInt32(rs, pos++);
+				userId = db.GetInt32(rs, pos++);
 				isActive = db.GetBoolean(rs, pos++);
 				userPassword = db.GetString(rs, pos++);
 			}
