@@ -414,7 +414,7 @@ namespace CalnoNia
             {
                 // The cmd argument is not used. The value goes to the parameter that Add cached
                 // for this column.
-                IDbDataParameter param = (IDbDataParameter)mParams[sColumn];
+                IDbDataParameter param = mParams[sColumn];
 
                 if (obj == null)
                 {
@@ -427,7 +427,7 @@ namespace CalnoNia
             }
             else if (mDbType == DatabaseSourceType.Oracle)
             {
-                IDbDataParameter param = (IDbDataParameter)mParams[sColumn];
+                IDbDataParameter param = mParams[sColumn];
 
                 if ((null == obj) || ((obj is string) && ((string)obj).Length == 0))
                 {

@@ -518,7 +518,7 @@ namespace CalnoNia
                     if (reader.Read())
                     {
                         mStatusId = DbUtils.GetInt32(reader, 0);
-                        iRotationStatus = (int)DbUtils.GetInt32(reader, 1);
+                        iRotationStatus = DbUtils.GetInt32(reader, 1);
                     }
                     else
                     {
@@ -605,7 +605,7 @@ namespace CalnoNia
                 {
                     if (reader.Read())
                     {
-                        nRet = (Int64)DbUtils.GetInt64(reader, 0);
+                        nRet = DbUtils.GetInt64(reader, 0);
                     }
                 }
             }

@@ -396,7 +396,7 @@ namespace CalnoNia
                {
                   // When the next month starts on the wanted weekday itself, the step back is a
                   // full 7 days, so the date stays in the rule's month.
-                  retval = retval.AddDays(-(7 - ((int)changeTime.wDayOfWeek - (int)retval.DayOfWeek)));
+                  retval = retval.AddDays(-(7 - (changeTime.wDayOfWeek - (int)retval.DayOfWeek)));
                }
                return retval;
             }
