@@ -50,15 +50,15 @@ namespace SimphonyUtilities.Settings
             // The root element, whatever comments or document type come before it.
             XmlNode xmlNode = xmlDocument.DocumentElement;
 
-            string name2;
+            string elementName;
             string value;
 
             foreach ( XmlNode node in xmlNode.ChildNodes )
             {
-                name2 = node.Name;
+                elementName = node.Name;
                 value = node.InnerText;
                 // A repeated element name keeps the last value read.
-                m_NameValueList[ name2 ] = value;
+                m_NameValueList[ elementName ] = value;
             }
         }
         public string GetString( string name, string defaultValue )
