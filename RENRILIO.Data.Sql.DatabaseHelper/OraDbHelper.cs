@@ -14,7 +14,7 @@ namespace RENRILIO.Data.Sql.DatabaseHelper
         /// <summary>
         /// This default of 60 seconds applies until CreateConnection replaces it from the settings.
         /// </summary>
-        private int mCmdTimeout = 60;
+        private int mCmdTimeout = SIM.Settings.DatabaseSettings.COMMAND_TIMEOUT;
         public const int PREFETCH_ROW_CNT = 1000;
 
         #region Public DB specific methods
@@ -179,44 +179,44 @@ namespace RENRILIO.Data.Sql.DatabaseHelper
         public string GetConnectionString(SIM.Settings.DatabaseSettings dbSettings, int nTimeout)
         {
             // Strip spaces from the server list; RAC instances are comma separated
-            string mstrSvr = dbSettings.mDatabaseServer;
+            string strSvr = dbSettings.mDatabaseServer;
 
             string strConcat = "";
-            int nIdx = mstrSvr.IndexOf(" ");
+            int nIdx = strSvr.IndexOf(" ");
             while(nIdx != -1)
             {
-                strConcat += mstrSvr.Substring(0,nIdx);
-                mstrSvr = mstrSvr.Substring(nIdx+1);
-                nIdx = mstrSvr.IndexOf(" ");
+                strConcat += strSvr.Substring(0,nIdx);
+                strSvr = strSvr.Substring(nIdx+1);
+                nIdx = strSvr.IndexOf(" ");
             }
             if (strConcat != "")
-                mstrSvr = strConcat + mstrSvr;
+                strSvr = strConcat + strSvr;
 
-            string mstrServerOrig = mstrSvr;
+            string strServerOrig = strSvr;
 
             // nCnt counts the commas, so the instance array holds nCnt+1 entries.
             int nCnt = 0;
-            int iCommaIdx = mstrSvr.IndexOf(",");
+            int iCommaIdx = strSvr.IndexOf(",");
             while(iCommaIdx != -1)
             {
                 nCnt++;
-                mstrSvr = mstrSvr.Substring(iCommaIdx+1);
-                iCommaIdx = mstrSvr.IndexOf(",");
+                strSvr = strSvr.Substring(iCommaIdx+1);
+                iCommaIdx = strSvr.IndexOf(",");
             }
-            // The loop above consumed mstrSvr, so it is restored before splitting.
-            mstrSvr = mstrServerOrig;
+            // The loop above consumed strSvr, so it is restored before splitting.
+            strSvr = strServerOrig;
             string[] strInstances = new string[nCnt+1];
 
-            iCommaIdx = mstrSvr.IndexOf(",");
+            iCommaIdx = strSvr.IndexOf(",");
             int nTmp = 0;
             while(iCommaIdx != -1)
             {
-                strInstances[nTmp] = mstrSvr.Substring(0,iCommaIdx);
-                mstrSvr = mstrSvr.Substring(iCommaIdx+1);
-                iCommaIdx = mstrSvr.IndexOf(",");
+                strInstances[nTmp] = strSvr.Substring(0,iCommaIdx);
+                strSvr = strSvr.Substring(iCommaIdx+1);
+                iCommaIdx = strSvr.IndexOf(",");
                 nTmp++;
             }
-            strInstances[nTmp] = mstrSvr;
+            strInstances[nTmp] = strSvr;
 
             string strHost = "";
             for(int i = 0; i <= nTmp; i++)

@@ -15,7 +15,7 @@ namespace RENRILIO.Data.Sql.DatabaseHelper
         /// <summary>
         /// This default of 60 seconds applies until CreateConnection replaces it from the settings.
         /// </summary>
-        private int mCmdTimeout = 60;
+        private int mCmdTimeout = SIM.Settings.DatabaseSettings.COMMAND_TIMEOUT;
 
         #region Public DB specific methods
 
