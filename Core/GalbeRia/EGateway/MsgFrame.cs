@@ -121,9 +121,9 @@ namespace GalbeRia.EGateway {
             MemoryStreamSerializer.Deserialize(s, out mSeqNumber);
             MemoryStreamSerializer.Deserialize(s, out mFlag);
 
-            int mRCAsInt;
-            MemoryStreamSerializer.Deserialize(s, out mRCAsInt);
-            mRC = (EGatewayDefs.EGatewayRC)mRCAsInt;
+            int rcAsInt;
+            MemoryStreamSerializer.Deserialize(s, out rcAsInt);
+            mRC = (EGatewayDefs.EGatewayRC)rcAsInt;
 
             mContainer.Deserialize(s);
 
