@@ -120,7 +120,7 @@ namespace KeyManager
 
                 string sql;
                 bool ekdbHasData = false;
-                bool mCfgdbHasData = false;
+                bool cfgdbHasData = false;
                 using (DatabaseConnection dbConn = new DatabaseConnection(this.mDbSettingsKey))
                 {
                     // check if the key database contains data
@@ -137,18 +137,18 @@ namespace KeyManager
                     {
                         if (reader.Read())
                         {
-                            mCfgdbHasData = true;
+                            cfgdbHasData = true;
                         }
                     }
 
                 } // end of using database connection
 
                 // One row in each table counts as up to date, whatever those rows contain.
-                if (ekdbHasData && mCfgdbHasData)
+                if (ekdbHasData && cfgdbHasData)
                 {
                     status = "Encryption Keys and Passphrase up to date.";
                 }
-                else if (!ekdbHasData && !mCfgdbHasData)
+                else if (!ekdbHasData && !cfgdbHasData)
                 {
                     // KEY_DB_INFO is looked for in the transaction database, not in the key
                     // database.
