@@ -85,7 +85,7 @@ namespace GalbeRia.Utilities
         {
             // Only WAIT_OBJECT_0 counts as signalled, so timeout, WAIT_ABANDONED and failure all
             // return false. A successful wait clears an auto-reset event.
-            return (WaitForSingleObject(mHandle, INFINITE) == 0);
+            return (WaitForSingleObject(mHandle, INFINITE) == WAIT_OBJECT_0);
         }
 
         //////////////////////////////////////////////////////       
@@ -97,7 +97,7 @@ namespace GalbeRia.Utilities
         public bool WaitOne(int timeoutMs)
         {
             // Wait WNT way to wait on event onject
-            return (WaitForSingleObject(mHandle, timeoutMs) == 0);
+            return (WaitForSingleObject(mHandle, timeoutMs) == WAIT_OBJECT_0);
         }
 
         //////////////////////////////////////////////////////       
@@ -122,7 +122,7 @@ namespace GalbeRia.Utilities
             {
                 for (i = 0; i < handleArray.Length; i++)
                 {
-                    if (WaitForSingleObject(p[i], INFINITE) != 0)
+                    if (WaitForSingleObject(p[i], INFINITE) != WAIT_OBJECT_0)
                         break;
                 }
                 return (i == handleArray.Length);
@@ -155,7 +155,7 @@ namespace GalbeRia.Utilities
                 for (i = 0; i < handleArray.Length; i++)
                 {
                     tm = (timeoutMs == INFINITE) ? INFINITE : Math.Max(timeoutMs - (int)mt.Stop(), 0);
-                    if (WaitForSingleObject(p[i], tm) != 0)
+                    if (WaitForSingleObject(p[i], tm) != WAIT_OBJECT_0)
                         break;
                 }
                 return (i == handleArray.Length);
