@@ -62,24 +62,24 @@ namespace Elmetor.PerformanceLibrary.Simphony
                         // The command is built once and reused for every row. ServerID and
                         // CollectStartTime are the same for the whole batch, so they are set once
                         // here. Only the per-counter parameters are reassigned inside the loop.
-                        using (System.Data.IDbCommand selectCmd = DbUtils.CreateCommandWithParam(cn, commandText))
+                        using (System.Data.IDbCommand insertCmd = DbUtils.CreateCommandWithParam(cn, commandText))
                         {
                             //Create command's parameters
-                            mDbParams.Add(selectCmd, "CounterID", System.Data.DbType.Int32);
-                            mDbParams.Add(selectCmd, "CntValue", System.Data.DbType.Int64);
-                            mDbParams.Add(selectCmd, "CntInterval", System.Data.DbType.Int32);
-                            mDbParams.Add(selectCmd, "CntBase", System.Data.DbType.Int64);
-                            mDbParams.AddAndSet(selectCmd, "ServerID", System.Data.DbType.Int32, serverID);
-                            mDbParams.AddAndSet(selectCmd, "CollectStartTime", System.Data.DbType.DateTime, collectStartTime);
+                            mDbParams.Add(insertCmd, "CounterID", System.Data.DbType.Int32);
+                            mDbParams.Add(insertCmd, "CntValue", System.Data.DbType.Int64);
+                            mDbParams.Add(insertCmd, "CntInterval", System.Data.DbType.Int32);
+                            mDbParams.Add(insertCmd, "CntBase", System.Data.DbType.Int64);
+                            mDbParams.AddAndSet(insertCmd, "ServerID", System.Data.DbType.Int32, serverID);
+                            mDbParams.AddAndSet(insertCmd, "CollectStartTime", System.Data.DbType.DateTime, collectStartTime);
 
                             //Execute SQL INSERT query
                             for (int i = 0; i < perfCountersList.Count; i++)
                             {
-                                mDbParams.Set(selectCmd, "CounterID", perfCountersList[i].mCounterID);
-                                mDbParams.Set(selectCmd, "CntValue", perfCountersList[i].mCounterValue);
-                                mDbParams.Set(selectCmd, "CntInterval", perfCountersList[i].mIntervalInSec);
-                                mDbParams.Set(selectCmd, "CntBase", perfCountersList[i].mCounterBase);
-                                selectCmd.ExecuteNonQuery();
+                                mDbParams.Set(insertCmd, "CounterID", perfCountersList[i].mCounterID);
+                                mDbParams.Set(insertCmd, "CntValue", perfCountersList[i].mCounterValue);
+                                mDbParams.Set(insertCmd, "CntInterval", perfCountersList[i].mIntervalInSec);
+                                mDbParams.Set(insertCmd, "CntBase", perfCountersList[i].mCounterBase);
+                                insertCmd.ExecuteNonQuery();
                             }
                         }
                     }
@@ -141,18 +141,18 @@ namespace Elmetor.PerformanceLibrary.Simphony
                         //Generate insert command
                         string commandText = @"INSERT INTO PERF_SQL_LOG(ServerID, AppID, CollectStartTime, LongOrExpensive, SqlCount, SqlDuration, SqlText)
                             VALUES(@ServerID, @AppID, @CollectStartTime, @LongOrExpensive, @SqlCount, @SqlDuration, @SqlText)";
-                        using (System.Data.IDbCommand selectCmd = DbUtils.CreateCommandWithParam(cn, commandText))
+                        using (System.Data.IDbCommand insertCmd = DbUtils.CreateCommandWithParam(cn, commandText))
                         {
                             //Create command's parameters
-                            mDbParams.AddAndSet(selectCmd, "ServerID", System.Data.DbType.Int32, serverID);
+                            mDbParams.AddAndSet(insertCmd, "ServerID", System.Data.DbType.Int32, serverID);
                             // These three values are the same for every row, so they are set once.
                             // The loop assigns only the per-record parameters.
-                            mDbParams.AddAndSet(selectCmd, "AppID", System.Data.DbType.Int32, appID);
-                            mDbParams.AddAndSet(selectCmd, "CollectStartTime", System.Data.DbType.DateTime, collectStartTime);
-                            mDbParams.Add(selectCmd, "LongOrExpensive", System.Data.DbType.Boolean);
-                            mDbParams.Add(selectCmd, "SqlCount", System.Data.DbType.Int32);
-                            mDbParams.Add(selectCmd, "SqlDuration", System.Data.DbType.Int64);
-                            mDbParams.Add(selectCmd, "SqlText", System.Data.DbType.String, 500);
+                            mDbParams.AddAndSet(insertCmd, "AppID", System.Data.DbType.Int32, appID);
+                            mDbParams.AddAndSet(insertCmd, "CollectStartTime", System.Data.DbType.DateTime, collectStartTime);
+                            mDbParams.Add(insertCmd, "LongOrExpensive", System.Data.DbType.Boolean);
+                            mDbParams.Add(insertCmd, "SqlCount", System.Data.DbType.Int32);
+                            mDbParams.Add(insertCmd, "SqlDuration", System.Data.DbType.Int64);
+                            mDbParams.Add(insertCmd, "SqlText", System.Data.DbType.String, 500);
 
                             for (int i = 0; i < list.Count; i++)
                             {
@@ -160,11 +160,11 @@ namespace Elmetor.PerformanceLibrary.Simphony
                                     filterSqlCount > 0 && list[i].SqlCount >= filterSqlCount ||
                                     filterSqlDuration <= 0 && filterSqlCount <= 0)
                                 {
-                                    mDbParams.Set(selectCmd, "LongOrExpensive", list[i].LongOrExpensive);
-                                    mDbParams.Set(selectCmd, "SqlCount", list[i].SqlCount);
-                                    mDbParams.Set(selectCmd, "SqlDuration", list[i].SqlDuration);
-                                    mDbParams.Set(selectCmd, "SqlText", list[i].SqlText);
-                                    selectCmd.ExecuteNonQuery();
+                                    mDbParams.Set(insertCmd, "LongOrExpensive", list[i].LongOrExpensive);
+                                    mDbParams.Set(insertCmd, "SqlCount", list[i].SqlCount);
+                                    mDbParams.Set(insertCmd, "SqlDuration", list[i].SqlDuration);
+                                    mDbParams.Set(insertCmd, "SqlText", list[i].SqlText);
+                                    insertCmd.ExecuteNonQuery();
                                 }
                             }
                         }
