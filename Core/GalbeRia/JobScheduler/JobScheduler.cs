@@ -143,10 +143,13 @@ namespace GalbeRia.JobScheduler
                 JobInfo ji = new JobInfo(j, j.mCount);
                 // A negative period becomes -1 (Timeout.Infinite), and a zero period also fires
                 // only once, so only a positive period recurs.
-                System.Threading.Timer t = new System.Threading.Timer(new TimerCallback(RunJob),
-                    ji, j.mFirstTimeMs, j.mRecurrTimeMs >= 0 ? j.mRecurrTimeMs : -1);
+                System.Threading.Timer t;
+                // The timer is made under the lock that RunJob takes first, so a run that starts
+                // at once still finds its timer and counts down.
                 lock (ji)
                 {
+                    t = new System.Threading.Timer(new TimerCallback(RunJob),
+                        ji, j.mFirstTimeMs, j.mRecurrTimeMs >= 0 ? j.mRecurrTimeMs : -1);
                     ji.mTimer = t;
                 }
                 return new JobQueueItem(ji.mTimer);
